@@ -250,7 +250,7 @@ namespace FigmaToUnityUiToolKit
         /// </summary>
         private T LoadAssetFromPackage<T>(string relativePath) where T : UnityEngine.Object
         {
-            string packageRoot = "Packages/PACKAGE_ROOT";
+            string packageRoot = FigmaUiToolkitEditorItems.GetPackageRootPath();
             string fullAssetPath = JsonParser.NormalizePathSeparators(System.IO.Path.Combine(packageRoot, relativePath));
             var asset = AssetDatabase.LoadAssetAtPath<T>(fullAssetPath);
             return asset;

@@ -7,7 +7,6 @@ using UnityEditor;
 using UnityEditor.UIElements;
 using UnityEngine;
 using UnityEngine.UIElements;
-using UnityEditor.SceneManagement;
 using FigmaToUnityUiToolKit.Internal;
 
 namespace FigmaToUnityUiToolKit.Tool
@@ -668,7 +667,7 @@ namespace FigmaToUnityUiToolKit.Tool
                     DefaultFont = _defaultFont
                 };
                 // sceneDataを解析して、UXMLとUSSの文字列を生成
-                var (uxmlContent, ussContent) = FigmaToUnityUiToolKit.Editor.Internal.Parser.JsonParser.GenerateUxml(sceneData, dataHubParams);
+                var (uxmlContent, ussContent) = FigmaToUnityUiToolKit.Editor.Internal.Parser.JsonParser.GenerateUnityUxmlUss(sceneData, dataHubParams);
 
                 // The parser fills the DataHub in place. Marking it dirty before SaveAssets is
                 // what writes those changes to disk.

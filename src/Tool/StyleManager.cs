@@ -1,14 +1,9 @@
 using System;
 using FigmaToUnityUiToolKit.Editor.Internal.Parser;
 using UnityEditor;
-using UnityEditor.TextCore;
 using UnityEngine;
 using UnityEngine.UIElements;
 using FigmaToUnityUiToolKit.Tool;
-using Codice.Client.BaseCommands;
-using Unity.VisualScripting;
-using static UnityEditor.Progress;
-using UnityEditor.Toolbars;
 
 namespace FigmaToUnityUiToolKit.Tool
 {

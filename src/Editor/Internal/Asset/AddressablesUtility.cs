@@ -14,6 +14,12 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
     public static class AddressablesUtility
     {
         /// <summary>
+        /// Folders where new localization tables go when the caller names none.
+        /// </summary>
+        public const string DEFAULT_LOCALIZATION_FOLDER = "Assets/Localization";
+        public const string LOCALIZATION_STRING_TABLE_FOLDER = "Assets/Localization/StringTables";
+
+        /// <summary>
         /// Returns true only when a new entry was created. The out guid is set once the asset's
         /// GUID resolves, so a caller can still get it on a false return, such as when the asset is
         /// already addressable.

@@ -1,8 +1,5 @@
-using FigmaUIImporter;
 using UnityEditor;
 using UnityEngine;
-using UnityEngine.UI;
-using UXImporterUGUI;
 #if FIGMA_UIIMPORTER_LOCALIZATION
 using UnityEditor.Localization;
 using UnityEngine.Localization;

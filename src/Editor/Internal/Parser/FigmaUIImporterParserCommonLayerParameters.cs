@@ -1,4 +1,3 @@
-using FigmaUIImporter;
 using Newtonsoft.Json.Linq;
 
 namespace FigmaToUnityUiToolKit.Editor.Internal.Parser

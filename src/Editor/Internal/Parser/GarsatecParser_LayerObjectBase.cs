@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
 {
@@ -25,6 +26,16 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         public string type { get; set; }
         public string parentID { get; set; }
         public string parentName { get; set; }
+        /// <summary>
+        /// Nesting depth in the export; the top-level layers have 1.
+        /// </summary>
+        public int? depthLevel { get; set; }
+        public string hierarchyType { get; set; }
+        /// <summary>
+        /// Written only when true, so an export without the flag reads back unchanged.
+        /// </summary>
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool isRoot { get; set; }
         public List<LayerObject_Names> childrenNames { get; set; }
         /// <summary>
         /// Full child objects, kept apart from the lighter childrenNames list.
@@ -38,5 +49,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         public LayerNode_InstanceNode nodeParameters_InstanceNode { get; set; }
         public LayerNode_VisualNode nodeParameters_VisualNode { get; set; }
         public LayerNode_TextNode nodeParameters_TextNode { get; set; }
+
+        public bool IsGroupNode() => type == "GROUP";
     }
 }

@@ -81,6 +81,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         /// Explicit flag set on visual nodes; it is not inferred from any other field.
         /// </summary>
         public bool isVisualNode { get; set; }
+        public bool? visible { get; set; }
     }
 
     internal class LayerNode_TextNode : LayerNode_ShapeBase

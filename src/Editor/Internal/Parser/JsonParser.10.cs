@@ -3,16 +3,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Numerics;
-using FigmaToUnityUiToolKit.Editor.UXImporter;
 using FigmaToUnityUiToolKit.Editor.UXImporter.Config;
-using FigmaToUnityUiToolKit.Internal.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Linq;
 using FigmaToUnityUiToolKit.Internal;
 using UnityEngine;
 using UnityEngine.UIElements;
-using YogaWrapper;
 using Debug = UnityEngine.Debug;
 using Vector2 = System.Numerics.Vector2;
 
@@ -60,8 +57,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         /// </summary>
         public static Vector2? ParseCssSize(string cssText, string xName, string yName)
         {
-            var x = GetCssFloatValue(cssText, xName);
-            var y = GetCssFloatValue(cssText, yName);
+            var x = ExtractCssValue(cssText, xName);
+            var y = ExtractCssValue(cssText, yName);
 
             if (x.HasValue && y.HasValue)
             {

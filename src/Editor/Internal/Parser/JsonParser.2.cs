@@ -18,44 +18,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
     internal static partial class JsonParser
     {
         /// <summary>
-        /// Obtiene el valor de border radius individual si hay diferencias entre esquinas
-        /// </summary>
-        private static string GetRectangleCornerMixin(LayerParameters_RectangleCornerMixin obj)
-        {
-            if (obj == null)
-                return string.Empty;
-            // A single shorthand rule is used only when all four corners are equal and set. Four
-            // nulls count as equal but fail HasValue, so they fall through to the per-corner
-            // branch, which then gives an empty string.
-            if (obj.topLeftRadius == obj.topRightRadius &&
-                obj.topLeftRadius == obj.bottomLeftRadius &&
-                obj.topLeftRadius == obj.bottomRightRadius &&
-                obj.topLeftRadius.HasValue)
-            {
-                // border-radius: 12px;
-                return $"{Context.c_borderRadius}{FormatDoubleToCssPx(obj.topLeftRadius.Value)}{Context.c_cssEnd}";
-            }
-            else
-            {
-                // border-top-left-radius: 12px;
-                // border-top-right-radius: 8px;
-                // border-bottom-left-radius: 16px;
-                // border-bottom-right-radius: 4px;
-                var rules = new List<string>();
-                // Only the corners that are set produce a rule. With mixed values where some
-                // corners are null, the missing corners are simply left out.
-                if (obj.topLeftRadius != null)
-                    rules.Add($"{Context.c_borderTopLeftRadius}{FormatDoubleToCssPx(obj.topLeftRadius.Value)}{Context.c_cssEnd}");
-                if (obj.topRightRadius != null)
-                    rules.Add($"{Context.c_borderTopRightRadius}{FormatDoubleToCssPx(obj.topRightRadius.Value)}{Context.c_cssEnd}");
-                if (obj.bottomLeftRadius != null)
-                    rules.Add($"{Context.c_borderBottomLeftRadius}{FormatDoubleToCssPx(obj.bottomLeftRadius.Value)}{Context.c_cssEnd}");
-                if (obj.bottomRightRadius != null)
-                    rules.Add($"{Context.c_borderBottomRightRadius}{FormatDoubleToCssPx(obj.bottomRightRadius.Value)}{Context.c_cssEnd}");
-                return string.Join(Context.c_space, rules);
-            }
-        }
-        /// <summary>
         /// Extrae un valor numérico de una propiedad CSS
         /// </summary>
         private static float? GetCssNumericValue(string cssText, string propertyName)
@@ -72,39 +34,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 return value;
             }
             return null;
-        }
-        /// <summary>
-        /// Obtiene el valor de layoutAlign y layoutGrow
-        /// </summary>
-        private static string GetLayoutMixin(LayerParameters_LayoutMixin obj)
-        {
-            if (obj == null)
-                return string.Empty;
-            var rules = new List<string>();
-            if (obj.dimensionAndPositionMixin != null)
-                rules.Add(GetDimensionAndPositionMixin(obj.dimensionAndPositionMixin));
-            if (obj.layoutGrow != null)
-            {
-                rules.Add($"{Context.c_flexGrow}{obj.layoutGrow.Value.ToString(CultureInfo.InvariantCulture)}{Context.c_cssEnd}");
-            }
-            if (!string.IsNullOrEmpty(obj.layoutAlign))
-            {
-                // Values matching c_layoutVertical or c_layoutStretch are skipped completely. Any
-                // other value that is not one of the two mapped cases adds no rule.
-                if (obj.layoutAlign != Context.c_layoutVertical && obj.layoutAlign != Context.c_layoutStretch)
-                {
-                    var align = obj.layoutAlign switch
-                    {
-                        Context.c_empty => Context.c_baselineCap,
-                        Context.c_ellipsis => Context.c_baselineCapEnd,
-                        _ => null
-                    };
-                    if (align != null) rules.Add($"{Context.c_align}{align}{Context.c_cssEnd}");
-                }
-            }
-            // Null entries are filtered out before joining. An empty result from the dimension
-            // mixin still adds an empty item, which can leave an extra separator in the output.
-            return string.Join(Context.c_space, rules.Where(x => x != null));
         }
         public static SceneData ParseJsonFile(string filePath)
         {
@@ -170,8 +99,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         public static Vector2? GetCssVector2(string cssText, string xName, string yName)
         {
             // Extraer valores CSS
-            float? x = GetCssFloatValue(cssText, xName);
-            float? y = GetCssFloatValue(cssText, yName);
+            float? x = ExtractCssValue(cssText, xName);
+            float? y = ExtractCssValue(cssText, yName);
             // Returns null unless both coordinates are found. A half-specified pair never produces
             // a vector with one axis set to zero.
             if (x.HasValue && y.HasValue)
@@ -210,7 +139,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // Set of all generated class names to avoid collisions
             var generatedClassNames = new HashSet<string>();
             // Extraer todos los bloques <FigElement>...</FigElement>
-            var allVisualElementBlocks = ExtractVisualElementBlocks(doc, new List<XNamespace> { figElementsNs, uiNs });
+            var allVisualElementBlocks = parseXml(doc, new List<XNamespace> { figElementsNs, uiNs });
             // Iterar sobre cada FigElement
             foreach (var element in allVisualElementBlocks)
             {
@@ -334,8 +263,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         public static Vector2? GetCssPoint(string cssText, string xName, string yName)
         {
             // Extraer valores CSS
-            float? x = GetCssFloatValue(cssText, xName);
-            float? y = GetCssFloatValue(cssText, yName);
+            float? x = ExtractCssValue(cssText, xName);
+            float? y = ExtractCssValue(cssText, yName);
             if (x.HasValue && y.HasValue)
             {
                 return new Vector2(x.Value, y.Value);
@@ -354,22 +283,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             {
                 uxmlRoot.Add(BuildUxmlElement(node, nodeMap, figElementsNs, uiNs, dataHub));
             }
-        }
-        private static (XDocument doc, XElement uxmlRoot, XNamespace figElementsNs, XNamespace uiNs) CreateUxmlDocument(DataHubParams dataHub)
-        {
-            XNamespace figElementsNs = Context.c_figmaNs;
-            XNamespace uiNs = dataHub.ForUxPlus ? Context.c_uiNsa : Context.c_uiNs;
-            var doc = new XDocument(
-                new XDeclaration(Context.dXmlVersion, Context.dUtf8, null));
-            var uxmlRoot = new XElement(figElementsNs + Context.c_ui,
-                new XAttribute(Context.s_xmlns, Context.dXmlVersion),
-                new XAttribute(XNamespace.Xmlns + Context.c_uieNayme, figElementsNs.NamespaceName),
-                new XAttribute(XNamespace.Xmlns + Context.c_uininya, uiNs.NamespaceName));
-            doc.Add(uxmlRoot);
-            string ussFileName = Path.GetFileNameWithoutExtension(dataHub.ImportJsonPath) + Context.c_style2;
-            uxmlRoot.Add(new XElement(figElementsNs + Context.c_style,
-                new XAttribute(Context.s_src, ussFileName)));
-            return (doc, uxmlRoot, figElementsNs, uiNs);
         }
         /// <summary>
         /// Verifica que la deserialización fue exitosa comparando el JSON original

@@ -10,8 +10,6 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using System.Numerics;
 using Vector2 = System.Numerics.Vector2;
-using UnityEngine.Localization.Settings;
-using UnityEngine.Localization.Components;
 using System.Globalization;
 using UnityEngine.Localization.Tables;
 using UnityEngine.Localization;
@@ -181,100 +179,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             return string.Join("", styles);
         }
         /// <summary>
-        /// 収集したUSSスタイルルールを結合し、各要素にクラス属性として付与する
-        /// </summary>
-        private static string ExtractAndAggregateStyles(XDocument doc, XNamespace figElementsNs, XNamespace uiNs)
-        {
-            // Identical raw style strings are merged into a single USS class. Elements with the
-            // same style then share one rule instead of each getting its own.
-            StringBuilder aggregatedUss = new StringBuilder();
-            Dictionary<string, string> styleBlockToClassMap = new Dictionary<string, string>();
-            HashSet<string> usedClassNames = new HashSet<string>();
-            List<XElement> targetElements = ExtractVisualElementBlocks(doc, new List<XNamespace> { figElementsNs, uiNs });
-
-            foreach (var element in targetElements)
-            {
-                var styleAttr = element.Attribute("_uss_parameter_style_");
-                string rawStyleContent = styleAttr?.Value;
-
-                // Elements with a missing or empty style attribute are skipped. For them the
-                // attribute is left in place and no class is added.
-                if (string.IsNullOrEmpty(rawStyleContent)) continue;
-
-                string assignedClassName;
-                if (!styleBlockToClassMap.TryGetValue(rawStyleContent, out assignedClassName))
-                {
-                    // Layers without a layerName attribute fall back to "Text" as the base of the
-                    // class name.
-                    string layerNameBase = element.Attribute("layerName")?.Value ?? "Text";
-                    string sanitizedBase = SanitizeClassName(AggregatedStylesName + layerNameBase);
-
-                    assignedClassName = sanitizedBase;
-                    int suffix = 1;
-                    // This loop finds the first unused name. If "BaseX" is taken it tries
-                    // "BaseX_1", then "BaseX_2", and so on, so two different styles never share a
-                    // class.
-                    while (usedClassNames.Contains(assignedClassName))
-                    {
-                        assignedClassName = $"{sanitizedBase}_{suffix++}";
-                    }
-
-                    usedClassNames.Add(assignedClassName);
-                    styleBlockToClassMap.Add(rawStyleContent, assignedClassName);
-
-                    // Empty fragments between separators are dropped. A style that splits into
-                    // nothing still produces an empty rule block.
-                    var propertyLines = rawStyleContent
-                        .Split(MarkerSeparator, StringSplitOptions.None)
-                        .Select(r => r.Trim())
-                        .Where(r => !string.IsNullOrWhiteSpace(r));
-
-                    aggregatedUss.AppendLine($".{assignedClassName} {{");
-                    if (propertyLines.Any())
-                    {
-                        foreach (string propertyLine in propertyLines)
-                        {
-                            aggregatedUss.AppendLine($"  {propertyLine}");
-                        }
-                    }
-                    aggregatedUss.AppendLine($"}}");
-                    aggregatedUss.AppendLine();
-                }
-
-                // The inline style attribute is removed once its content lives in the stylesheet.
-                // The markup then carries only the class reference.
-                styleAttr.Remove();
-
-                // 既存のUSSクラスが移動後も付与されるよう、クラス属性として追加
-                var currentClassAttr = element.Attribute("class");
-                if (currentClassAttr != null)
-                {
-                    // The class is appended only if it is not already present, so running this
-                    // over the same element again does not duplicate the name.
-                    var classList = currentClassAttr.Value.Split(ClassSeparator, StringSplitOptions.None).ToList();
-                    if (!classList.Contains(assignedClassName))
-                    {
-                        currentClassAttr.Value += $" {assignedClassName}";
-                    }
-                }
-                else
-                {
-                    element.Add(new XAttribute("class", assignedClassName));
-                }
-            }
-
-            return aggregatedUss.ToString();
-        }
-        /// <summary>
-        /// 生成したCustom PropertyをBuilderに送信して、RealizeLayerObjectまでを行う
-        /// </summary>
-        private static void BuildCustomPropTree(List<LayerObject> rootNodes, Dictionary<string, LayerObject> nodeMap, DataHubParams dataHub)
-        {
-            // When no callback is registered the whole custom-property pass is skipped.
-            if (CallbackCustomProp == null) return;
-            foreach (var rootNode in rootNodes) BuildCustomProp(rootNode, nodeMap, dataHub);
-        }
-        /// <summary>
         /// ルートノードを取得
         /// </summary>
         private static List<LayerObject> FindRootNodes(SceneData sceneData)
@@ -288,7 +192,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             {
                 // In the fallback, a layer counts as a root if its parentId is null or refers to
                 // an id that is not among the layers.
-                var tmp= sceneData.flattenLayers.Where(n => n.parentId == null || !sceneData.flattenLayers.Any(p => p.id == n.parentId)).ToList();
+                var tmp= sceneData.flattenLayers.Where(n => n.parentID == null || !sceneData.flattenLayers.Any(p => p.id == n.parentID)).ToList();
                 bool hasLength = tmp.Any();
                 if(hasLength) rootNodes.AddRange(tmp);
             }

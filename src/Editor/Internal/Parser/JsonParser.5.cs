@@ -49,23 +49,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         }
 
 
-        public static string FormatDoubleToCssPx(double value, double threshold = 0.001, int decimalPlaces = 3)
-        {
-            // With decimalPlaces = 3, 12.34567 becomes "12.346". InvariantCulture keeps '.' as the
-            // separator whatever the editor locale is.
-            string format = $"F{decimalPlaces}";
-            string result = value.ToString(format, CultureInfo.InvariantCulture);
-
-            // Values inside (-threshold, threshold) are rewritten as plain zero. Without this,
-            // -0.0004 would format as "-0.000" and reach the USS that way.
-            if (Math.Abs(value) < threshold)
-            {
-                result = 0.ToString(format, CultureInfo.InvariantCulture);
-            }
-
-            return result;
-        }
-
         // ---------------------------------------------------
         // "3px", etc. 처리
         // ---------------------------------------------------
@@ -259,7 +242,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
 
                         if (baseFrameMixin.geometryMixin != null)
                         {
-                            styles.Add(GetGeometryMixin(baseFrameMixin.geometryMixin, styleOptions));
+                            styles.Add(GetGeometryMixinJoined(baseFrameMixin.geometryMixin, styleOptions));
                         }
 
                         styles.Add(GetBlendMixin(baseFrameMixin.blendMixin));
@@ -477,19 +460,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 DataConnector = entryKey,
                 Text = content
             };
-        }
-    }
-
-
-    /// <summary>
-    /// This is the only exception type ParseJsonElement lets escape. Callers can catch it and read
-    /// the inner exception for the underlying cause.
-    /// </summary>
-    internal class JsonParser_Exception : Exception
-    {
-        public JsonParser_Exception(string message, Exception innerException)
-            : base(message, innerException)
-        {
         }
     }
 }

@@ -87,7 +87,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                     }
                     // Geometry uses the shared options (NeedsTransparent true, NeedsBorder false),
                     // unlike GetBaseFrameMixin, which passes default options.
-                    if (baseFrameMixinParams.geometryMixin != null) accumulatedStyles.Add(GetGeometryMixin(baseFrameMixinParams.geometryMixin, options));
+                    if (baseFrameMixinParams.geometryMixin != null) accumulatedStyles.Add(GetGeometryMixinJoined(baseFrameMixinParams.geometryMixin, options));
                     accumulatedStyles.Add(GetBlendMixin(baseFrameMixinParams.blendMixin));
                     // Corner and rectangle-corner styles are both appended; when both produce a
                     // radius, the later rectangle-corner entry appears last in the joined style
@@ -216,35 +216,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             return GetBaseFrameMixin(obj.baseFrameMixin);
         }
 
-        static string GetRectangleCornerMixin(LayerParameters_RectangleCornerMixin obj)
-        {
-            // A missing corner object still yields an explicit zero radius, so the element never
-            // takes a radius from elsewhere.
-            if (obj == null) return BorderRadius_0px;
-            string style;
-            // A single shorthand radius is used only when all four corners are equal and non-null;
-            // four nulls fall to the else branch and yield an empty string.
-            if (obj.topLeftRadius == obj.topRightRadius &&
-                obj.topLeftRadius == obj.bottomLeftRadius &&
-                obj.topLeftRadius == obj.bottomRightRadius &&
-                obj.topLeftRadius != null)
-            {
-                style = BorderRadius_ + FormatDoubleToCssPx(obj.topLeftRadius.Value) + PixelUnit;
-            }
-            else
-            {
-                // Mixed corners emit one longhand property per non-null corner, so a null corner
-                // is left out rather than forced to zero.
-                List<string> stylesInner = new();
-                if (obj.topLeftRadius != null) stylesInner.Add(BorderTopLeftRadius_ + FormatDoubleToCssPx(obj.topLeftRadius.Value) + PixelUnit);
-                if (obj.topRightRadius != null) stylesInner.Add(BorderTopRightRadius_ + FormatDoubleToCssPx(obj.topRightRadius.Value) + PixelUnit);
-                if (obj.bottomLeftRadius != null) stylesInner.Add(BorderBottomLeftRadius_ + FormatDoubleToCssPx(obj.bottomLeftRadius.Value) + PixelUnit);
-                if (obj.bottomRightRadius != null) stylesInner.Add(BorderBottomRightRadius_ + FormatDoubleToCssPx(obj.bottomRightRadius.Value) + PixelUnit);
-                style = string.Join(Semicolon, stylesInner);
-            }
-
-            return style;
-        }
 
         static string GetBaseFrameMixin(LayerParameters_BaseFrameMixin obj)
         {
@@ -280,7 +251,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             {
                 // Default options are used here, so geometry output may differ from the image
                 // path, which sets NeedsTransparent.
-                styles.Add(GetGeometryMixin(obj.geometryMixin, new()));
+                styles.Add(GetGeometryMixinJoined(obj.geometryMixin, new()));
             }
 
             if (bool_hasBlendMixin)
@@ -326,26 +297,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             }
         }
 
-        static (string, string, string) GetNonResizableTextMixin(LayerParameters_NonResizableTextMixin mixin)
-        {
-            // A null mixin returns three empty strings so callers can deconstruct the tuple
-            // without null checks.
-            if (mixin == null) return (string.Empty, string.Empty, string.Empty);
-
-            // FontSize
-            var bool_needsFontSize = mixin.fontSize != null;
-            var fontSize = bool_needsFontSize
-                ? StyleName.fontSize + FormatDoubleToCssPx(mixin.fontSize!.Value) + PixelUnit
-                : string.Empty;
-
-            // Text
-            var text = mixin.characters ?? string.Empty;
-
-            // FontFamily
-            var fontFamily = mixin.fontName?.family ?? string.Empty;
-
-            return (fontSize, text, fontFamily);
-        }
 
         static string GetCornerMixin(LayerParameters_CornerMixin obj)
         {
@@ -434,7 +385,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
 
             if (bool_hasGeometryMixin)
             {
-                styles.Add(GetGeometryMixin(obj.geometryMixin, options));
+                styles.Add(GetGeometryMixinJoined(obj.geometryMixin, options));
             }
 
             if (bool_hasBlendMixin)

@@ -12,7 +12,6 @@ using System.Text.RegularExpressions;
 using Debug = UnityEngine.Debug;
 using UnityEngine.Localization;
 using UnityEditor.Localization;
-using UnityEngine.Localization.Settings;
 using FigmaToUnityUiToolKit.Editor.Internal.Asset;
 using FigmaToUnityUiToolKit.Internal;
 
@@ -20,69 +19,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
 {
     internal static partial class JsonParser
     {
-        private static string GetLayoutMixin(LayerParameters_LayoutMixin obj)
-        {
-            if (obj is null)
-                return "";
-
-            var parts = new List<string>();
-
-            // DimensionAndPositionMixin があれば左上座標・幅・高さ・回転を追加
-            if (obj.dimensionAndPositionMixin is not null)
-            {
-                parts.Add(GetDimensionAndPositionMixin(obj.dimensionAndPositionMixin));
-            }
-
-            // Auto Layout, Flexbox 必要要素
-            if (obj.layoutGrow.HasValue)
-            {
-                // Invariant culture keeps the decimal separator a dot regardless of the editor's
-                // locale, which the stylesheet requires.
-                parts.Add($"{Constants.STYLE_FLEX_GROW}{obj.layoutGrow.Value.ToString(CultureInfo.InvariantCulture) + Constants.SEMICOLON}");
-            }
-
-            // Auto Layout, Flexbox 任意要素
-            if (!string.IsNullOrEmpty(obj.layoutAlign)
-                && obj.layoutAlign != Constants.LAYOUT_ALIGN_DEFAULT
-                && obj.layoutAlign != Constants.LAYOUT_ALIGN_STRETCH)
-            {
-                var layoutAlign = obj.layoutAlign switch
-                {
-                    Constants.LAYOUT_ALIGN_MIN => Constants.STYLE_FLEX_START,
-                    Constants.LAYOUT_ALIGN_MAX => Constants.STYLE_FLEX_END,
-                    _ => null
-                };
-                // Alignment values other than min and max fall through to null and are skipped
-                // instead of emitting an invalid declaration.
-                if (layoutAlign != null)
-                    parts.Add($"{Constants.STYLE_ALIGN_SELF} {layoutAlign}{Constants.SEMICOLON}");
-            }
-
-            // ❆ 値が無い (null / "") プロパティは除外して返す
-            var result = string.Join(" ", parts.Where(part => !string.IsNullOrWhiteSpace(part)));
-            return result;
-        }
-
-        /// <summary>
-        /// 数値を指定桁数で丸めて文字列化します。しきい値以下なら 0 を返します。
-        /// </summary>
-        public static string FormatDoubleToCssPx(double value, double threshold = 0.001, int decimalPlaces = 3)
-        {
-            // NUMBER_FORMAT_OPTION takes decimalPlaces as its format argument, so the digit count
-            // is chosen per call.
-            var format = string.Format(Constants.NUMBER_FORMAT_OPTION, decimalPlaces);
-            bool isZero = Math.Abs(value) < threshold;
-            var valueZero = 0;
-
-            // Values with magnitude below threshold are printed as an integer zero in the same
-            // format, which avoids outputs such as "-0.000" from tiny negative values. With the
-            // defaults, 0.0004 gives zero formatted to three places and 12.34567 gives 12.346,
-            // assuming NUMBER_FORMAT_OPTION expands to a fixed-decimal pattern.
-            var text = isZero
-                ? valueZero.ToString(format, CultureInfo.InvariantCulture)
-                : value.ToString(format, CultureInfo.InvariantCulture);
-            return text;
-        }
 
         /// <summary>
         /// 数値を指定桁数で丸めて文字列化します。しきい値以下なら 0 を返します。
@@ -253,7 +189,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                         }
                         if (baseFrameMixin.geometryMixin is not null)
                         {
-                            stylePart.Add(JsonParser.GetGeometryMixin(baseFrameMixin.geometryMixin, styleOptions));
+                            stylePart.Add(JsonParser.GetGeometryMixinJoined(baseFrameMixin.geometryMixin, styleOptions));
                         }
                         stylePart.Add(JsonParser.GetBlendMixin(baseFrameMixin.blendMixin));
                         stylePart.Add(JsonParser.GetCornerMixin(baseFrameMixin.cornerMixin));
@@ -300,7 +236,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                         LocalizationUtility.AddOrUpdateAssetTableEntry(
                             dataHub.LocalizationImageTableName,
                             key: fileRefName,
-                            primaryAsset: image
+                            assetObject: image
                         );
                         // The label uses the table name so the asset can be found under the same
                         // name that holds its table entry.

@@ -8,14 +8,10 @@ using Newtonsoft.Json.Linq;
 using UnityEditor;
 using UnityEngine;
 using FigmaToUnityUiToolKit.Editor;
-using FigmaToUnityUiToolKit.Editor.Internal.Api;
 using FigmaToUnityUiToolKit.Editor.Internal.Asset;
 using FigmaToUnityUiToolKit.Internal;
-using FigmaToUnityUiToolKit.Internal.ValueObject;
 using UnityEditor.Localization;
-using UnityEngine.Networking;
 using System.Xml.Linq;
-using FigmaToUnityUiToolKit.Editor.Internal.Api.ValueObject;
 using FigmaToUnityUiToolKit.Editor.Internal.Parser;
 
 namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
@@ -27,7 +23,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         /// JsonParser_Exception for a layer type it does not handle, which aborts the whole subtree
         /// build.
         /// </summary>
-        public static XElement BuildUxmlElement(
+        public static XElement BuildUxmlElementWithDataAttributes(
             LayerObject node,
             Dictionary<string, LayerObject> nodeMap,
             XNamespace figNs,
@@ -323,7 +319,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         /// id. The image is registered as an Addressable when no localization image table is set,
         /// and as a localized table entry otherwise.
         /// </summary>
-        static UxmlProcessResult ProcessAsImageNode(LayerObject node, DataHubParams dataHub)
+        static UxmlProcessResult ProcessAsImageFrameNode(LayerObject node, DataHubParams dataHub)
         {
             var style = new List<string>();
             StyleGenerationOptions options = new StyleGenerationOptions() { NeedsTransparent = true, NeedsBorder = false };
@@ -374,7 +370,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
 
                         if (baseFrameMixin.geometryMixin != null)
                         {
-                            style.Add(GetGeometryMixin(baseFrameMixin.geometryMixin, options));
+                            style.Add(GetGeometryMixinJoined(baseFrameMixin.geometryMixin, options));
                         }
                         style.Add(GetBlendMixin(baseFrameMixin.blendMixin));
                         style.Add(GetCornerMixin(baseFrameMixin.cornerMixin));

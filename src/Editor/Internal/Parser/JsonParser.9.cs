@@ -53,21 +53,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             return list;
         }
 
-        // Read Vector2 from CSS text
-        public static Vector2? GetCssVector2(string cssText, string xName, string yName)
-        {
-            var x = GetCssFloatValue(cssText, xName);
-            var y = GetCssFloatValue(cssText, yName);
-            // Both components must be present; if either is missing the result is null instead of
-            // a partial vector.
-            var num = x != null && y != null;
-            Vector2? result;
-            if (num)
-                result = new Vector2(x.Value, y.Value);
-            else
-                result = null;
-            return result;
-        }
 
         private static string GetLayoutMixin(LayerParameters_LayoutMixin obj)
         {

@@ -4,13 +4,6 @@ using System.Linq;
 using System.Numerics;
 using System.Xml.Linq;
 using System;
-using FigmaToUnityUiToolKit.Editor.FigmaApi;
-using Unity.Localization.Settings;
-using static FigmaToCSharp.APIService;
-using UnityEditor.PackageManager.Build;
-using Unity.Localization;
-using static LutManager.LutDatabase;
-using LutManager;
 using System.Globalization;
 
 namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
@@ -172,7 +165,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         /// <summary>
         /// A frame without parameters still becomes a plain VisualElement with no style.
         /// </summary>
-        private static UxmlProcessResult ProcessFrameNodeResult(LayerObject node)
+        private static UxmlProcessResult ProcessFrameNode(LayerObject node)
         {
             var parameters = node.nodeParameters_FrameNode;
             var hasParameters = parameters is not null;

@@ -30,7 +30,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             if (obj.autoLayoutMixin != null)
                 list.Add(GetAutoLayoutMixin(obj.autoLayoutMixin));
             if (obj.geometryMixin != null)
-                list.Add(GetGeometryMixin(obj.geometryMixin, new StyleGenerationOptions()));
+                list.Add(GetGeometryMixinJoined(obj.geometryMixin, new StyleGenerationOptions()));
             if (obj.blendMixin != null)
                 list.Add(GetBlendMixin(obj.blendMixin));
             if (obj.cornerMixin != null)
@@ -42,26 +42,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             return string.Join(" ;", list.Where(s => !string.IsNullOrEmpty(s)));
         }
 
-        private static string SanitizeClassName(string input) {
-            if (string.IsNullOrEmpty(input))
-                return "element";
-
-            // The name is lowercased first so the allow-list below only needs to cover a-z.
-            string text = input.ToLower();
-            text = Regex.Replace(text, "<unreadable>", "-");
-            // Any character other than a lowercase letter, a digit, a hyphen or an underscore
-            // becomes a hyphen.
-            text = Regex.Replace(text, "[^a-z0-9\\-_]", "-");
-            // Leading and trailing hyphens from replaced characters are trimmed. An input made
-            // only of such characters ends up as an empty string, not "element".
-            text = text.Trim('-');
-            // A class name cannot start with a digit, so an "e" is put in front, as in "2col"
-            // becoming "e2col".
-            bool startsWithDigit = text.Length > 0 && char.IsDigit(text[0]);
-            if (startsWithDigit)
-                text = "e" + text;
-            return text;
-        }
     
         private static (RGB, float) BlendColors(
             RGB backColor,
@@ -146,24 +126,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             }, alpha);
         }
 
-        private static string GetDefaultShapeMixin(LayerParameters_DefaultShapeMixin obj, StyleGenerationOptions options) {
-            if (obj == null)
-                return "";
-
-            List<string> list = new List<string>();
-            if (obj.sceneNodeMixin != null)
-                list.Add(GetSceneNodeMixin(obj.sceneNodeMixin));
-            if (obj.layoutMixin != null)
-            {
-                list.Add(":SFRmLTAEfhT");
-                list.Add(GetLayoutMixinAbsolute(obj.layoutMixin));
-            }
-            if (obj.geometryMixin != null)
-                list.Add(GetGeometryMixin(obj.geometryMixin, options));
-            if (obj.blendMixin != null)
-                list.Add(GetBlendMixin(obj.blendMixin));
-            return string.Join(" ", Enumerable.Where(list, s => !string.IsNullOrEmpty(s)));
-        }
 
         public static string GetMinimalFillsMixin(LayerParameters_MinimalFillsMixin obj, StyleGenerationOptions options) {
             List<LayerPaint_Solid> layerPaintSolidList = obj?.fills;
@@ -205,30 +167,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 alpha.ToString("<unreadable>", CultureInfo.InvariantCulture));
         }
 
-        private static string GetBaseFrameMixin(LayerParameters_BaseFrameMixin obj) {
-            if (obj == null)
-                return string.Empty;
-
-            List<string> list = new List<string>();
-            if (obj.sceneNodeMixin != null)
-                list.Add(GetSceneNodeMixin(obj.sceneNodeMixin));
-            if (obj.layoutMixin != null)
-            {
-                list.Add(":SFRmLTAEfhT");
-                list.Add(GetLayoutMixinAbsolute(obj.layoutMixin));
-            }
-            if (obj.autoLayoutMixin != null)
-                list.Add(GetAutoLayoutMixin(obj.autoLayoutMixin));
-            if (obj.geometryMixin != null)
-                list.Add(GetGeometryMixin(obj.geometryMixin, new StyleGenerationOptions()));
-            if (obj.blendMixin != null)
-                list.Add(GetBlendMixin(obj.blendMixin));
-            if (obj.cornerMixin != null)
-                list.Add(GetCornerMixin(obj.cornerMixin));
-            if (obj.rectangleCornerMixin != null)
-                list.Add(GetRectangleCornerMixin(obj.rectangleCornerMixin));
-            return string.Join(" ", list.Where(s => !string.IsNullOrEmpty(s)));
-        }
 
         /// <summary>
         /// Builds a UI Toolkit Label for a text node. A node with no text parameters becomes a

@@ -213,22 +213,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
 
         }
 
-        private static string GetLayoutMixin(LayerParameters_LayoutMixin obj)
-        {
-            // null 이면 기본값으로 처리
-            if (null == obj) return aa.a.wy();
-
-            List<string> parts = new List<string>();
-
-            if (null != obj.dimensionAndPositionMixin)
-                parts.Add(GetDimensionAndPositionMixin(obj.dimensionAndPositionMixin));
-
-            // 회전값 처리
-            if (obj.rotation.HasValue)
-                parts.Add(aa.a.wu() + (-obj.rotation.Value).ToString(aa.a.wv(), CultureInfo.InvariantCulture) + aa.a.ww());
-
-            return string.Join(aa.a.wx(), parts.Where(s => !string.IsNullOrWhiteSpace(s)));
-        }
         
         
         /// <summary>double → 3자리(기본) 고정 소수점, 임계값 미만이면 0 강제</summary>
