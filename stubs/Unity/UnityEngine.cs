@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -49,6 +50,9 @@ namespace UnityEngine
         internal readonly List<Component> components = new();
 
         public GameObject(string name) { this.name = name; scene.Add(this); }
+
+        /// <summary>The first scene object of that name, or null.</summary>
+        public static GameObject Find(string name) => scene.FirstOrDefault(go => go && go.name == name);
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type componentType)
