@@ -246,7 +246,7 @@ namespace FigmaToUnityUiToolKit
         /// Joins the path onto the package root and normalizes separators before loading, so a
         /// Windows-style separator from Path.Combine still resolves in AssetDatabase. For example,
         /// "Scripts/Editors/DataHubEditor.uxml" becomes
-        /// "Packages/PACKAGE_ROOT/Scripts/Editors/DataHubEditor.uxml".
+        /// "Packages/com.renlaro-games.figma-to-unity-ui-toolkit/Scripts/Editors/DataHubEditor.uxml".
         /// </summary>
         private T LoadAssetFromPackage<T>(string relativePath) where T : UnityEngine.Object
         {

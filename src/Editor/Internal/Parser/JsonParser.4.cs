@@ -190,7 +190,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // フォールバック：depthLevel == 1 のノードがない場合のみ、親が見つからないノードを使用
             if (rootNodes.Count == 0)
             {
-                // In the fallback, a layer counts as a root if its parentId is null or refers to
+                // In the fallback, a layer counts as a root if its parentID is null or refers to
                 // an id that is not among the layers.
                 var tmp= sceneData.flattenLayers.Where(n => n.parentID == null || !sceneData.flattenLayers.Any(p => p.id == n.parentID)).ToList();
                 bool hasLength = tmp.Any();
