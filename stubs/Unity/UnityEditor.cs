@@ -35,6 +35,14 @@ namespace UnityEditor
             });
         }
 
+        /// <summary>Types of the assemblies built against the stand-in (the project's own), where menu items and editors live.</summary>
+        public static IEnumerable<Type> ProjectTypes()
+        {
+            var unity = typeof(Object).Assembly;
+            var unityName = unity.GetName().Name;
+            return AllTypes().Where(t => t.Assembly == unity || t.Assembly.GetReferencedAssemblies().Any(r => r.Name == unityName));
+        }
+
         static readonly Dictionary<string, Type> found = new();
         public static Type FindType(string fullName)
         {
@@ -95,7 +103,7 @@ namespace UnityEditor
         public static Editor CreateEditor(Object target)
         {
             if (!target) return null;
-            var editors = Reflect.AllTypes().Where(t => typeof(Editor).IsAssignableFrom(t) && !t.IsAbstract).ToList();
+            var editors = Reflect.ProjectTypes().Where(t => typeof(Editor).IsAssignableFrom(t) && !t.IsAbstract).ToList();
             for (var type = target.GetType(); type != null; type = type.BaseType)
             {
                 var match = editors.FirstOrDefault(e => e.GetCustomAttributes<CustomEditor>().Any(a => a.inspectedType == type));
@@ -162,7 +170,7 @@ namespace UnityEditor
         /// <summary>Runs the static method carrying [MenuItem(menuItemPath)]; false when there is none.</summary>
         public static bool ExecuteMenuItem(string menuItemPath)
         {
-            foreach (var t in Reflect.AllTypes())
+            foreach (var t in Reflect.ProjectTypes())
                 foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (m.GetCustomAttributes<MenuItem>().Any(a => a.menuItem == menuItemPath && !a.validate))
                     {
