@@ -18,7 +18,17 @@ namespace UnityEditor
         static bool appLoaded;
 
         /// <summary>Types of every assembly of the application (those beside it are loaded first, as the editor has all project assemblies loaded).</summary>
-        public static IEnumerable<Type> AllTypes()
+        public static IEnumerable<Type> AllTypes() => TypesOf(Assemblies());
+
+        /// <summary>Types of the assemblies built against the stand-in (the project's own), where menu items and editors live.</summary>
+        public static IEnumerable<Type> ProjectTypes()
+        {
+            var unity = typeof(Object).Assembly;
+            var unityName = unity.GetName().Name;
+            return TypesOf(Assemblies().Where(a => a == unity || a.GetReferencedAssemblies().Any(r => r.Name == unityName)));
+        }
+
+        static IEnumerable<Assembly> Assemblies()
         {
             if (!appLoaded)
             {
@@ -28,20 +38,14 @@ namespace UnityEditor
                     if (!names.Contains(Path.GetFileNameWithoutExtension(dll)))
                         try { System.Runtime.Loader.AssemblyLoadContext.Default.LoadFromAssemblyPath(dll); } catch (Exception) { }
             }
-            return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
-            {
-                try { return a.GetTypes(); }
-                catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
-            });
+            return AppDomain.CurrentDomain.GetAssemblies();
         }
 
-        /// <summary>Types of the assemblies built against the stand-in (the project's own), where menu items and editors live.</summary>
-        public static IEnumerable<Type> ProjectTypes()
+        static IEnumerable<Type> TypesOf(IEnumerable<Assembly> assemblies) => assemblies.SelectMany(a =>
         {
-            var unity = typeof(Object).Assembly;
-            var unityName = unity.GetName().Name;
-            return AllTypes().Where(t => t.Assembly == unity || t.Assembly.GetReferencedAssemblies().Any(r => r.Name == unityName));
-        }
+            try { return a.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
+        });
 
         static readonly Dictionary<string, Type> found = new();
         public static Type FindType(string fullName)
