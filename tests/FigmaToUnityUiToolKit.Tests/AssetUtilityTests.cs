@@ -3,6 +3,7 @@ using System.Linq;
 using FigmaToUnityUiToolKit.Editor.Internal.Asset;
 using UnityEditor;
 using UnityEditor.AddressableAssets;
+using UnityEditor.AddressableAssets.Settings;
 using UnityEditor.AddressableAssets.Settings.GroupSchemas;
 using UnityEditor.Localization;
 using UnityEngine;
@@ -60,6 +61,24 @@ public class AssetUtilityTests : EditorTest
         Assert.Equal(("Icons", "logo"), (entry.parentGroup.Name, entry.address));
         Assert.Empty(entry.labels);
         Assert.Null(AddressableAssetSettingsDefaultObject.Settings.FindGroup("Other"));
+    }
+
+    [Fact]
+    public void RegisteringAndLabellingAnEntryPostEntryModified()
+    {
+        NewProject();
+        var settings = AddressableAssetSettingsDefaultObject.Settings;
+        AddressableAssetSettings.ModificationEvent? last = null;
+        settings.OnModification += (_, e, _) => last = e;
+
+        Assert.True(AddressablesUtility.TryAddAddressableAsset(AssetDatabase.LoadAssetAtPath<Object>(Png), out var guid, "Icons", "logo", "ui"));
+        Assert.Equal(AddressableAssetSettings.ModificationEvent.EntryModified, last);
+        foreach (var addLabel in new System.Action<string, string>[] { AddressablesUtility.AddAssetLabel, AddressablesUtility.SetAssetLabel, AddressablesUtility.ApplyLabelToAsset })
+        {
+            last = null;
+            addLabel(guid, "new");
+            Assert.Equal(AddressableAssetSettings.ModificationEvent.EntryModified, last);
+        }
     }
 
     [Fact]

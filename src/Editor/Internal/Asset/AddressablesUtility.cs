@@ -188,7 +188,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
             if (entry != null)
             {
                 entry.SetLabel(labelName, true, true, true);
-                settings.SetDirty((AddressableAssetSettings.ModificationEvent)84, entry, true, false);
+                settings.SetDirty(AddressableAssetSettings.ModificationEvent.EntryModified, entry, true, false);
             }
             else
             {
@@ -198,7 +198,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
 
         /// <summary>
         /// Behaves like AddAssetLabel. Labels are only ever added here and existing labels on the
-        /// entry are kept, but a different modification event is raised.
+        /// entry are kept.
         /// </summary>
         public static void SetAssetLabel(string guid, string labelName)
         {
@@ -218,7 +218,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
             if (entry != null)
             {
                 entry.SetLabel(labelName, true, true, true);
-                settings.SetDirty((AddressableAssetSettings.ModificationEvent)68, entry, true, false);
+                settings.SetDirty(AddressableAssetSettings.ModificationEvent.EntryModified, entry, true, false);
             }
             else
             {
@@ -252,7 +252,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
         }
 
         /// <summary>
-        /// Same steps as AddAssetLabel, but it raises the EntryModified event.
+        /// Same steps as AddAssetLabel.
         /// </summary>
         public static void AddLabelToAsset(string guid, string labelName)
         {
@@ -387,8 +387,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
         /// <summary>
         /// Follows the same steps and rules as TryAddAddressableAssetGuid: the duplicate-address
         /// check across all groups, the on-demand group creation, and a false return for an already
-        /// registered asset. It differs only in the event it raises when marking the settings
-        /// dirty.
+        /// registered asset.
         /// </summary>
         public static bool TryAddAddressableAsset(UnityEngine.Object assetObject, out string guid, string groupName = null, string address = null, string label = null)
         {
@@ -508,7 +507,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
                 entry.SetLabel(label, true, false, false);
             }
 
-            settings.SetDirty((AddressableAssetSettings.ModificationEvent)(-33), entry, true, false);
+            settings.SetDirty(AddressableAssetSettings.ModificationEvent.EntryModified, entry, true, false);
             return true;
         }
 
@@ -721,7 +720,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
             if (entry != null)
             {
                 entry.SetLabel(labelName, true, true, true);
-                settings.SetDirty((AddressableAssetSettings.ModificationEvent)35, entry, true, false);
+                settings.SetDirty(AddressableAssetSettings.ModificationEvent.EntryModified, entry, true, false);
             }
             else
             {
