@@ -690,6 +690,7 @@ namespace FigmaToUnityUiToolKit.Tool
                 // This throws if the chosen root has no DataHubRoot component. The catch below
                 // reports it only after the data asset and both files have been written.
                 _figmaUIRoot.GetComponent<DataHubRoot>().SetDataHub(dataHub, uxmlAsset);
+                EditorUtility.SetDirty(_figmaUIRoot.GetComponent<DataHubRoot>());
 
                 EditorUtility.DisplayDialog(
                     GetCode(StringCode.Dialog_Success), 
