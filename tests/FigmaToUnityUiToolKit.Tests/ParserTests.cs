@@ -180,7 +180,7 @@ public class ParserTests : EditorTest
         var (_, uss) = Generate(HomeJson);
 
         var blocks = uss.Split('}');
-        Assert.Contains("url('Assets/Fonts/Inter-Regular.ttf?", blocks.Single(b => b.Contains(".figma-title ")));
+        Assert.Matches(@"url\('Assets/Fonts/Inter-Regular\.ttf\?[^']*'\) Inter-Regular;", blocks.Single(b => b.Contains(".figma-title ")));
         Assert.Contains("url('Assets/Fonts/Default.ttf?", blocks.Single(b => b.Contains(".figma-caption ")));
     }
 }

@@ -23,11 +23,10 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         private static float? GetCssNumericValue(string cssText, string propertyName)
         {
             var match = Regex.Match(cssText, Context.regexProperty + propertyName + Context.regexPropertyEnd);
-            // The number styles allow neither a sign nor an exponent, so a negative value such as
-            // "-4" fails to parse and gives null, as if the property were absent. Parsing uses the
+            // A leading minus is read, so "-4" gives -4; exponents are not. Parsing uses the
             // invariant culture so that "1.5" reads the same on any system locale.
             if (match.Success && float.TryParse(match.Groups[1].Value,
-                                              NumberStyles.AllowDecimalPoint | NumberStyles.AllowTrailingWhite,
+                                              NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowTrailingWhite,
                                               CultureInfo.InvariantCulture,
                                               out float value))
             {
@@ -346,7 +345,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // Gives Vector2.Zero when layout data is missing, so callers cannot tell a missing
             // size from a real zero size.
             if (obj == null || obj.dimensionAndPositionMixin == null) return Vector2.Zero;
-            return GetValueDimensionAndPositionMixin(obj.dimensionAndPositionMixin);
+            return new Vector2(obj.dimensionAndPositionMixin.width ?? 0, obj.dimensionAndPositionMixin.height ?? 0);
         }
     }
 }

@@ -80,7 +80,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         
         /// <summary>
         /// Returns the "9Sliced.asset" path next to the given asset, or null when the path has no
-        /// directory or Directory.Exists reports nothing there.
+        /// directory or no such file is there.
         /// </summary>
         private static string GetSprite(string assetPath)
         {
@@ -102,7 +102,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // Separators are normalized after combining, since Path.Combine uses the platform's
             // own separator.
             var spritePath = NormalizePathSeparators(Path.Combine(dir, "9Sliced.asset"));
-            if (!Directory.Exists(spritePath))
+            if (!File.Exists(spritePath))
             {
                 return null;
             }

@@ -435,7 +435,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 {
                     var fontGuid = AssetDatabase.AssetPathToGUID(originalFontPath);
                     // 실제 URL 형식에 맞추어 USS에 삽입
-                    styles.Add($"font: url('{originalFontPath}?fileID=12800000&guid={fontGuid}') {fontAsset.name}F;");
+                    styles.Add($"font: url('{originalFontPath}?fileID=12800000&guid={fontGuid}') {fontAsset.name};");
                 }
             }
             // -----------------------------------------------------------

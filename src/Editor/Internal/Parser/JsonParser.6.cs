@@ -324,8 +324,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             if (obj == null) return string.Empty;
 
             List<string> styles = new();
-            var bool_hasX = obj.x != null;
-            var bool_hasY = obj.y != null;
+            var bool_hasX = obj.tx != null;
+            var bool_hasY = obj.ty != null;
             var bool_hasWidth = obj.width != null;
             var bool_hasHeight = obj.height != null;
             // We hope left to be included to be absolutely-positioned.

@@ -341,7 +341,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                             // position:absolute is added before the layout values, so the
                             // coordinates place the element relative to its parent instead of in
                             // flow.
-                            style.Add("position:absolute");
+                            style.Add("position:absolute;");
                             style.Add(GetLayoutMixinAbsolute(groupParam.layoutMixin));
                         }
                     }
@@ -364,7 +364,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                         style.Add(GetSceneNodeMixin(baseFrameMixin.sceneNodeMixin));
                         if (baseFrameMixin.layoutMixin != null)
                         {
-                            style.Add("position:absolute");
+                            style.Add("position:absolute;");
                             style.Add(GetLayoutMixinAbsolute(baseFrameMixin.layoutMixin));
                         }
 
@@ -432,7 +432,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             var relativePathFromExport = Path.GetRelativePath(dataHub.ExportPath, assetPath);
             var finalImagePath = NormalizePathSeparators(Path.Combine(relativePathFromExport, processAssetName));
             
-            // This declaration ends in ';' while the others do not, so it is added last.
+            // Every declaration ends in ';', so they are joined without a separator.
             style.Add($"background-image:url(\"{finalImagePath}\");");
             return new UxmlProcessResult
             {

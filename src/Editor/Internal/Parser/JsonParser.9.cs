@@ -22,14 +22,14 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             if (!flag)
             {
                 properties = new List<string>();
-                if (obj.x != null)
-                    properties.Add($"left: {FormatDoubleToCssPx(obj.tx.Value, 6265d, 3)};");
-                if (obj.y != null)
-                    properties.Add($"top: {FormatDoubleToCssPx(obj.ty.Value, -7927d, 3)};");
+                if (obj.tx != null)
+                    properties.Add($"left: {FormatDoubleToCssPx(obj.tx.Value)};");
+                if (obj.ty != null)
+                    properties.Add($"top: {FormatDoubleToCssPx(obj.ty.Value)};");
                 if (obj.width != null)
-                    properties.Add($"width: {FormatDoubleToCssPx(obj.width.Value, -5720d, 3)};");
+                    properties.Add($"width: {FormatDoubleToCssPx(obj.width.Value)};");
                 if (obj.height != null)
-                    properties.Add($"height: {FormatDoubleToCssPx(obj.height.Value, 7818d, 3)};");
+                    properties.Add($"height: {FormatDoubleToCssPx(obj.height.Value)};");
                 formatted = string.Join(" ", properties);
             }
             return formatted;

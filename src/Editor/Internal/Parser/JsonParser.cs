@@ -110,7 +110,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 element.Add(new XAttribute(UXImporterCoreConstants.Attributes.Id, node.id));
             }
             // Instance layers get their component parent name as a class. Additional classes added
-            // below are written with the same attribute name.
+            // below are appended to it.
             if (node.type == UXImporterCoreConstants.Strings.Figma.Instance && node.nodeParameters_InstanceNode?.componentNode?.componentParentName != null)
             {
                 var compClass = node.nodeParameters_InstanceNode.componentNode.componentParentName;
@@ -137,7 +137,9 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // non-null collection.
             if (additionalClasses.Count > 0)
             {
-                element.Add(new XAttribute(UXImporterCoreConstants.Attributes.Class, string.Join(UXImporterCoreConstants.Attributes.AC, additionalClasses)));
+                var classAttr = element.Attribute(UXImporterCoreConstants.Attributes.Class);
+                var classes = string.Join(UXImporterCoreConstants.Attributes.AC, additionalClasses);
+                element.SetAttributeValue(UXImporterCoreConstants.Attributes.Class, classAttr == null ? classes : classAttr.Value + UXImporterCoreConstants.Attributes.AC + classes);
             }
             
             // style is read without a null check, so every processor must return a non-null

@@ -197,12 +197,12 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             if (layerNodeTextNode.textAlignHorizontal != null && layerNodeTextNode.textAlignVertical != null)
             {
                 styles.Add(
-                    $"--unity-text-align: {MapTextAlign(layerNodeTextNode.textAlignHorizontal, layerNodeTextNode.textAlignVertical)}");
+                    $"-unity-text-align: {MapTextAlign(layerNodeTextNode.textAlignHorizontal, layerNodeTextNode.textAlignVertical)};");
             }
 
-            styles.Add("-unity-text-outline-width: 0");
-            styles.Add("-unity-text-outline-color: #FFFFFFFF");
-            styles.Add("-unity-text-generator: advanced");
+            styles.Add("-unity-text-outline-width: 0;");
+            styles.Add("-unity-text-outline-color: #FFFFFFFF;");
+            styles.Add("-unity-text-generator: advanced;");
             Font font = null;
             if (!string.IsNullOrEmpty(fontName))
             {

@@ -170,7 +170,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // This assumes each branch sets Style to a non-null string. A null Style here throws
             // NullReferenceException.
             if (inlineStyle.Length > 0)
-                xml.Add(new XAttribute(aa.a.wo(), inlineStyle.ToString().TrimEnd('4')));
+                xml.Add(new XAttribute(aa.a.wo(), inlineStyle.ToString().TrimEnd(';')));
 
             // ────────── 자식 처리 ──────────
             var childNodes = (node.childrenNames ?? new List<LayerObject_Names>())

@@ -41,7 +41,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         // "name: 12.5" reads 12.5 (group 1); the prefix/suffix pair captures "name: " in group 1
         // so that only the number after it is replaced.
         public const string regexProperty = @"(?<![\w-])";
-        public const string regexPropertyEnd = @"\s*:\s*([0-9.]+\s*)";
+        public const string regexPropertyEnd = @"\s*:\s*(-?[0-9.]+\s*)";
         public const string regexPropertyPrefix = @"((?<![\w-])";
         public const string regexPropertySuffix = @"\s*:\s*)-?[0-9.]+";
     }
