@@ -689,8 +689,9 @@ namespace FigmaToUnityUiToolKit.Tool
                 var uxmlAsset = AssetDatabase.LoadAssetAtPath<VisualTreeAsset>(uxmlRelativePath);
                 // This throws if the chosen root has no DataHubRoot component. The catch below
                 // reports it only after the data asset and both files have been written.
-                _figmaUIRoot.GetComponent<DataHubRoot>().SetDataHub(dataHub, uxmlAsset);
-                EditorUtility.SetDirty(_figmaUIRoot.GetComponent<DataHubRoot>());
+                var dataHubRoot = _figmaUIRoot.GetComponent<DataHubRoot>();
+                dataHubRoot.SetDataHub(dataHub, uxmlAsset);
+                EditorUtility.SetDirty(dataHubRoot);
 
                 EditorUtility.DisplayDialog(
                     GetCode(StringCode.Dialog_Success), 

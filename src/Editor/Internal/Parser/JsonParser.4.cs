@@ -146,7 +146,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         {
             // The property name is inserted into the pattern as-is, and the value must end with a
             // semicolon. "width: 12.5;" yields 12.5. Exponent forms such as "1e3" do not match.
-            var match = System.Text.RegularExpressions.Regex.Match(cssText, $@"(?<![\w-]){propertyName}:\s*([-+]?[0-9]*\.?[0-9]+);");
+            var match = System.Text.RegularExpressions.Regex.Match(cssText, $@"{Context.regexProperty}{propertyName}:\s*([-+]?[0-9]*\.?[0-9]+);");
             if (match.Success && float.TryParse(match.Groups[1].Value,
                 System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowLeadingSign | System.Globalization.NumberStyles.AllowTrailingSign | System.Globalization.NumberStyles.AllowParentheses | System.Globalization.NumberStyles.AllowDecimalPoint,
                 System.Globalization.CultureInfo.InvariantCulture, out float value))

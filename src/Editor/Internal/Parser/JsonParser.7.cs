@@ -39,7 +39,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         private static float? ExtractCssValue(string cssText, string propertyName)
         {
             // 正規表現: プロパティ名{任意の空白}:{任意の空白}[数字(整数 | 浮動小数)]px
-            var match = Regex.Match(cssText, $"(?<![\\w-]){propertyName}\\s*:\\s*([\\d\\.]+)px");
+            var match = Regex.Match(cssText, $"{Context.regexProperty}{propertyName}\\s*:\\s*([\\d\\.]+)px");
             // The pattern accepts only unsigned digits and dots before "px", so negative values
             // are not matched and the method returns null; a match that fails to parse, such as
             // "1.2.3", also returns null.
