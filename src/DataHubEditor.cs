@@ -130,7 +130,7 @@ namespace FigmaToUnityUiToolKit
             // Sets remove duplicates, so a key used by several options is listed once. Null and
             // empty keys are never added.
             var collectionKeysToResolve = new HashSet<string>();
-            var textKeysToResolve = new HashSet<string>();
+            var assetPathsToResolve = new HashSet<string>();
 
             if (overlayProperty != null && overlayProperty.isArray)
             {
@@ -143,12 +143,12 @@ namespace FigmaToUnityUiToolKit
                     // scan.
                     if (selectedConnectorProp == null) continue;
 
-                    object target = elementProp.managedReferenceValue;
+                    object connector = elementProp.managedReferenceValue;
 
                     // The connector kind decides which list a key joins. TextSet options can add
                     // two collection keys, one from text and one from mask, and options of any
                     // other kind add nothing.
-                    if (target is DataConnector_CollectionKey)
+                    if (connector is DataConnector_CollectionKey)
                     {
                         var keyProp = selectedConnectorProp.FindPropertyRelative("_key");
                         if (keyProp != null && !string.IsNullOrEmpty(keyProp.stringValue))
@@ -156,44 +156,44 @@ namespace FigmaToUnityUiToolKit
                             collectionKeysToResolve.Add(keyProp.stringValue);
                         }
                     }
-                    else if (target is DataConnector_TextSet)
+                    else if (connector is DataConnector_TextSet)
                     {
-                        var valueProp = selectedConnectorProp.FindPropertyRelative("text");
-                        if (valueProp != null)
+                        var textProp = selectedConnectorProp.FindPropertyRelative("text");
+                        if (textProp != null)
                         {
-                            var keyProp1 = valueProp.FindPropertyRelative("_key");
-                            if (keyProp1 != null && !string.IsNullOrEmpty(keyProp1.stringValue))
+                            var textKeyProp = textProp.FindPropertyRelative("_key");
+                            if (textKeyProp != null && !string.IsNullOrEmpty(textKeyProp.stringValue))
                             {
-                                collectionKeysToResolve.Add(keyProp1.stringValue);
+                                collectionKeysToResolve.Add(textKeyProp.stringValue);
                             }
                         }
 
                         var maskProp = selectedConnectorProp.FindPropertyRelative("mask");
                         if (maskProp != null)
                         {
-                            var keyProp2 = maskProp.FindPropertyRelative("_key");
-                            if (keyProp2 != null && !string.IsNullOrEmpty(keyProp2.stringValue))
+                            var maskKeyProp = maskProp.FindPropertyRelative("_key");
+                            if (maskKeyProp != null && !string.IsNullOrEmpty(maskKeyProp.stringValue))
                             {
-                                collectionKeysToResolve.Add(keyProp2.stringValue);
+                                collectionKeysToResolve.Add(maskKeyProp.stringValue);
                             }
                         }
                     }
-                    else if (target is DataConnector_AddressableAsset)
+                    else if (connector is DataConnector_AddressableAsset)
                     {
                         var keyProp = selectedConnectorProp.FindPropertyRelative("_key");
                         if (keyProp != null && !string.IsNullOrEmpty(keyProp.stringValue))
                         {
-                            textKeysToResolve.Add(keyProp.stringValue);
+                            assetPathsToResolve.Add(keyProp.stringValue);
                         }
                     }
                 }
             }
 
             bool hasCollectionItems = collectionKeysToResolve.Any();
-            bool hasTextItems = textKeysToResolve.Any();
+            bool hasAssetPathItems = assetPathsToResolve.Any();
 
             // This container is shown only when at least one key or path was found.
-            root.Q("ResolveEmptyMessageContainer").style.display = (hasCollectionItems || hasTextItems) ? DisplayStyle.Flex : DisplayStyle.None;
+            root.Q("ResolveEmptyMessageContainer").style.display = (hasCollectionItems || hasAssetPathItems) ? DisplayStyle.Flex : DisplayStyle.None;
 
             if (hasCollectionItems)
             {
@@ -218,16 +218,16 @@ namespace FigmaToUnityUiToolKit
 
             // The divider appears only when both lists are visible, so it never sits above or
             // below an empty section.
-            root.Q("ListDivider").style.display = (hasCollectionItems && hasTextItems) ? DisplayStyle.Flex : DisplayStyle.None;
+            root.Q("ListDivider").style.display = (hasCollectionItems && hasAssetPathItems) ? DisplayStyle.Flex : DisplayStyle.None;
 
-            if (hasTextItems)
+            if (hasAssetPathItems)
             {
                 root.Q("AssetPathsContainer").style.display = DisplayStyle.Flex;
 
                 var pathsListContainer = root.Q("AssetPathsList");
                 pathsListContainer.Clear();
 
-                foreach (var path in textKeysToResolve.OrderBy(p => p))
+                foreach (var path in assetPathsToResolve.OrderBy(p => p))
                 {
                     var pathLabel = new Label("・ " + path);
                     pathLabel.AddToClassList("message-list-item");
@@ -252,8 +252,7 @@ namespace FigmaToUnityUiToolKit
         {
             string packageRoot = FigmaUiToolkitEditorItems.GetPackageRootPath();
             string fullAssetPath = JsonParser.NormalizePathSeparators(System.IO.Path.Combine(packageRoot, relativePath));
-            var asset = AssetDatabase.LoadAssetAtPath<T>(fullAssetPath);
-            return asset;
+            return AssetDatabase.LoadAssetAtPath<T>(fullAssetPath);
         }
 
         /// <summary>

@@ -105,8 +105,7 @@ namespace FigmaToUnityUiToolKit.Tool
             if(_initedCode==false) InitCode();
             // Every LanguageCode needs an entry for every StringCode in the table. A missing key
             // throws here instead of falling back to English.
-            string localized = _languageCodes[_currentLanguage][code];
-            return localized;
+            return _languageCodes[_currentLanguage][code];
         }
         private void InitCode()
         {
@@ -362,9 +361,7 @@ namespace FigmaToUnityUiToolKit.Tool
         {
             rootVisualElement.Clear();
 
-            bool isPlaying = EditorApplication.isPlaying;
-            
-            if (isPlaying)
+            if (EditorApplication.isPlaying)
             {
                 // While playing, only a message is shown, and none of the fields or buttons are
                 // bound.
@@ -389,8 +386,7 @@ namespace FigmaToUnityUiToolKit.Tool
             var styleSheet = LoadAssetFromPackage<StyleSheet>(FigmaUiToolkitEditorItems.GetUXFigmaStylePath());
             if (styleSheet != null)
             {
-                var sheets = rootVisualElement.styleSheets;
-                sheets.Add(styleSheet);
+                rootVisualElement.styleSheets.Add(styleSheet);
             }
             
             BindUIElements();
@@ -430,7 +426,7 @@ namespace FigmaToUnityUiToolKit.Tool
             {
                 string displayName = GetLanguageDisplayName(lang);
                 _languageMenu.menu.AppendAction(displayName, 
-                    (UnityEngine.UIElements.DropdownMenuAction action) => 
+                    (DropdownMenuAction action) => 
                     {
                         // Each menu action captures its own loop variable, so each entry sets its
                         // own language.
@@ -438,9 +434,9 @@ namespace FigmaToUnityUiToolKit.Tool
                         EditorPrefs.SetInt(LanguagePrefKey, (int)_currentLanguage);
                         UpdateLocalization();
                     }, 
-                    (UnityEngine.UIElements.DropdownMenuAction action) => 
+                    (DropdownMenuAction action) => 
                     {
-                        return _currentLanguage == lang ? UnityEngine.UIElements.DropdownMenuAction.Status.Checked : UnityEngine.UIElements.DropdownMenuAction.Status.Normal;
+                        return _currentLanguage == lang ? DropdownMenuAction.Status.Checked : DropdownMenuAction.Status.Normal;
                     });
             }
         }
@@ -526,8 +522,7 @@ namespace FigmaToUnityUiToolKit.Tool
             // Separators are normalised because Path.Combine may insert backslashes on Windows,
             // which AssetDatabase paths do not use.
             var assetPath = JsonParser.NormalizePathSeparators(Path.Combine(packageRoot, relativePath));
-            var asset = AssetDatabase.LoadAssetAtPath<T>(assetPath);
-            return asset;
+            return AssetDatabase.LoadAssetAtPath<T>(assetPath);
         }
         
         private void OnJsonAssetChanged(ChangeEvent<UnityEngine.Object> evt)
@@ -571,12 +566,12 @@ namespace FigmaToUnityUiToolKit.Tool
         private void UpdateLocalization()
         {
             var fontLabel = rootVisualElement.Q<Label>("Ux-FontSetting");
-            var insetcLabel = rootVisualElement.Q<Label>("Ux-InputSetting");
-            var outsetLabel = rootVisualElement.Q<Label>("Ux-OutputSetting");
+            var inputLabel = rootVisualElement.Q<Label>("Ux-InputSetting");
+            var outputLabel = rootVisualElement.Q<Label>("Ux-OutputSetting");
             var referenceLabel = rootVisualElement.Q<Label>("Ux-ReferenceSetting");
 
-            if (insetcLabel != null) insetcLabel.text = GetCode(StringCode.InputSettings);
-            if (outsetLabel != null) outsetLabel.text = GetCode(StringCode.OutputSettings);
+            if (inputLabel != null) inputLabel.text = GetCode(StringCode.InputSettings);
+            if (outputLabel != null) outputLabel.text = GetCode(StringCode.OutputSettings);
             if (referenceLabel != null) referenceLabel.text = GetCode(StringCode.ReferenceSettings);
             if (fontLabel != null) fontLabel.text = GetCode(StringCode.FontSettings);
             
@@ -600,8 +595,8 @@ namespace FigmaToUnityUiToolKit.Tool
             bool canExport = _jsonAsset != null && _outputDirectory != null && _outputLocalization != null && _figmaUIRoot != null;
             _exportButton?.SetEnabled(canExport);
             
-            bool isInputFiles = _jsonAsset != null && _outputDirectory != null;
-            _cancelImportButton?.SetEnabled(isInputFiles);
+            bool canCancelImport = _jsonAsset != null && _outputDirectory != null;
+            _cancelImportButton?.SetEnabled(canCancelImport);
         }
         
 
@@ -667,7 +662,7 @@ namespace FigmaToUnityUiToolKit.Tool
                     DefaultFont = _defaultFont
                 };
                 // sceneDataを解析して、UXMLとUSSの文字列を生成
-                var (uxmlContent, ussContent) = FigmaToUnityUiToolKit.Editor.Internal.Parser.JsonParser.GenerateUnityUxmlUss(sceneData, dataHubParams);
+                var (uxmlContent, ussContent) = JsonParser.GenerateUnityUxmlUss(sceneData, dataHubParams);
 
                 // The parser fills the DataHub in place. Marking it dirty before SaveAssets is
                 // what writes those changes to disk.
@@ -855,8 +850,7 @@ namespace FigmaToUnityUiToolKit.Tool
         {
             // Parsing reads the file from disk by its asset path rather than using the TextAsset's
             // cached text.
-            var sceneData = JsonParser.ParseJsonFromFile(AssetDatabase.GetAssetPath(textAsset));
-            return sceneData;
+            return JsonParser.ParseJsonFromFile(AssetDatabase.GetAssetPath(textAsset));
         }
         
     }
