@@ -15,11 +15,10 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         private static string FormatDimensionAndPositionMixin(LayerParameters_DimensionAndPositionMixin obj)
         {
             List<string> properties = null;
-            var flag = obj == null;
             var formatted = "";
             // A null mixin yields an empty string, so callers can join it with other style parts
             // without a null check.
-            if (!flag)
+            if (obj != null)
             {
                 properties = new List<string>();
                 if (obj.tx != null)
@@ -40,12 +39,10 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // Root layers whose id equals their name are preferred; other root layers are used
             // only when none of those exist.
             var list = sceneData.flattenLayers.Where(et => et.isRoot && et.id == et.name).ToList();
-            var flag = list.Count == 0;
-            if (flag)
+            if (list.Count == 0)
             {
                 var others = sceneData.flattenLayers.Where(et => et.isRoot && et.id != et.name).ToList();
-                var flag2 = others.Any();
-                if (flag2)
+                if (others.Any())
                 {
                     list.AddRange(others);
                 }
@@ -57,18 +54,15 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         private static string GetLayoutMixin(LayerParameters_LayoutMixin obj)
         {
             var stringList = new List<string>();
-            var flag2 = obj != null;
-            if (flag2)
+            if (obj != null)
             {
                 if (obj.dimensionAndPositionMixin != null)
                     stringList.Add(GetDimensionAndPositionMixin(obj.dimensionAndPositionMixin));
-                var num = obj.layoutGrow != null;
-                if (num)
+                if (obj.layoutGrow != null)
                     stringList.Add($"flex-grow: {obj.layoutGrow.Value.ToString(CultureInfo.InvariantCulture)};");
                 // Only MIN and MAX produce align-self; INHERIT, empty and any other value add
                 // nothing.
-                var flag3 = !string.IsNullOrEmpty(obj.layoutAlign) && obj.layoutAlign != "INHERIT";
-                if (flag3)
+                if (!string.IsNullOrEmpty(obj.layoutAlign) && obj.layoutAlign != "INHERIT")
                 {
                     string text;
                     switch (obj.layoutAlign)
@@ -83,9 +77,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                             text = null;
                             break;
                     }
-                    var text2 = text;
-                    if (text2 != null)
-                        stringList.Add($"align-self: {text2};");
+                    if (text != null)
+                        stringList.Add($"align-self: {text};");
                 }
             }
             // Empty fragments are filtered out so the join leaves no doubled spaces.

@@ -192,9 +192,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             {
                 // In the fallback, a layer counts as a root if its parentID is null or refers to
                 // an id that is not among the layers.
-                var tmp= sceneData.flattenLayers.Where(n => n.parentID == null || !sceneData.flattenLayers.Any(p => p.id == n.parentID)).ToList();
-                bool hasLength = tmp.Any();
-                if(hasLength) rootNodes.AddRange(tmp);
+                var orphanNodes = sceneData.flattenLayers.Where(n => n.parentID == null || !sceneData.flattenLayers.Any(p => p.id == n.parentID)).ToList();
+                if (orphanNodes.Any()) rootNodes.AddRange(orphanNodes);
             }
             return rootNodes;
         }

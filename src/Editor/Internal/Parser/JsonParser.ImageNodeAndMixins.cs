@@ -30,10 +30,10 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
 
             // --- Determine if the node is a Group-like node or a pure Visual node and get relevant parameters ---
             var groupNodeParams = node.nodeParameters_GroupNode;
-            // bool_isGroupNode checks the parameters object, while IsGroupNode() classifies by
+            // bool_hasGroupNodeParams checks the parameters object, while IsGroupNode() classifies by
             // node; a group-classified node without group parameters contributes no styles from
             // this block.
-            var bool_isGroupNode = groupNodeParams != null;
+            var bool_hasGroupNodeParams = groupNodeParams != null;
 
             LayerNode_VisualNode visualNodeParams = null;
             LayerParameters_BaseFrameMixin baseFrameMixinParams = null;
@@ -42,7 +42,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             if (node.IsGroupNode())
             {
                 // Group-like node: add the group's own mixin styles.
-                if (bool_isGroupNode)
+                if (bool_hasGroupNodeParams)
                 {
                     // Add SceneNodeMixin styles
                     accumulatedStyles.Add(GetSceneNodeMixin(groupNodeParams.sceneNodeMixin));

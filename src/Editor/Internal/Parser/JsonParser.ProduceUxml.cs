@@ -27,12 +27,10 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         {
             var format = string.Format(Constants.NUMBER_FORMAT_OPTION, decimalPlaces);
             bool isZero = Math.Abs(value) < threshold;
-            var valueZero = 0;
 
-            var text = isZero
-                ? valueZero.ToString(format, CultureInfo.InvariantCulture)
+            return isZero
+                ? 0.ToString(format, CultureInfo.InvariantCulture)
                 : value.ToString(format, CultureInfo.InvariantCulture);
-            return text;
         }
 
         // CSS テキストから指定プロパティの px 値を正規表現で取得
@@ -222,7 +220,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                     // addressablesにグループ追加する
                     if (string.IsNullOrEmpty(dataHub.LocalizationImageTableName))
                     {
-                        // ① アセットを Addressables グループに登録
+                        // アセットを Addressables グループに登録
                         AddressablesUtility.AddAssetToAddressables(absPath, dataHub.AddressablesGroupName, fileRefName,dataHub.AddressablesGroupName);
                         var dataConnectorAddressableAsset = new DataConnector_AddressableAsset(fileRefName,
                             dataHub.AddressablesGroupName,
@@ -292,13 +290,11 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // nodeParameters_InstanceNode のスタイルを設定
             var style = GetDefaultFrameMixin(instanceNode.defaultFrameMixin);
 
-            var result1 = new UxmlProcessResult
+            return new UxmlProcessResult
             {
                 TagName = Constants.UXML_TEMPLATECONTAINER,
                 Style = style
             };
-
-            return result1;
         }
 
         private static string GetConstraintsMixin(LayerParameters_ConstraintMixin obj)

@@ -237,13 +237,13 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             XNamespace figElementsNs = Context.c_figmaNs;
             // ForUxPlus switches only the namespace used for the UI prefix. The root element and
             // the Style element always use the figma namespace.
-            XNamespace uiNs = dataHub.ForUxPlus ? Context.c_uiNsa : Context.c_uiNs;
+            XNamespace uiNs = dataHub.ForUxPlus ? Context.c_uxPlusNs : Context.c_uiNs;
             var doc = new XDocument(
                 new XDeclaration(Context.dXmlVersion, Context.dUtf8, null));
             var uxmlRoot = new XElement(figElementsNs + Context.c_ui,
                 new XAttribute(Context.s_xmlns, Context.c_uiNs),
-                new XAttribute(XNamespace.Xmlns + Context.c_uieNayme, figElementsNs.NamespaceName),
-                new XAttribute(XNamespace.Xmlns + Context.c_uininya, uiNs.NamespaceName));
+                new XAttribute(XNamespace.Xmlns + Context.c_figPrefix, figElementsNs.NamespaceName),
+                new XAttribute(XNamespace.Xmlns + Context.c_uiPrefix, uiNs.NamespaceName));
             doc.Add(uxmlRoot);
             // Referencia a USS
             string ussFileName = Path.GetFileNameWithoutExtension(dataHub.ImportJsonPath) + Context.c_ussExtension;

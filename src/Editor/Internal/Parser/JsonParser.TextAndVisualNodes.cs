@@ -29,14 +29,12 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 // in targetNamespaces. For example, "Btn_Ok" becomes "btnok" and then "btn". Names
                 // shorter than three characters after this make Substring throw, and the general
                 // catch below wraps that.
-                var rtnDoc = uxmlDoc.Descendants()
+                return uxmlDoc.Descendants()
                     .Where(el =>
                         targetNamespaces.Contains(el.Attribute("name")?.Value
                             .Trim().ToLower()
                             .Replace("_", "").Replace(">", "_").Substring(0, 3) ?? string.Empty))
                     .ToList();
-
-                return rtnDoc;
             }
             catch (XmlException e)
             {
@@ -176,7 +174,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         }
 
         // ----------------------
-        // 7) LayerNode 타입별 처리
+        // LayerNode 타입별 처리
         // ----------------------
 
         // TYPE = GROUP, FRAME, INSTANCE, 그 외 도형

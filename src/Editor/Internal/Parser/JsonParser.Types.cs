@@ -23,19 +23,19 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         /// </summary>
         private static (XDocument, XElement, XNamespace, XNamespace) GetNewDocument(DataHubParams dataHub)
         {
-            XNamespace namespace0 = XmlNames.XMLNS_UI_UIELEMENT;
+            XNamespace uiNs = XmlNames.XMLNS_UI_UIELEMENT;
             // The second prefix points at the UxPlus schema only when ForUxPlus is set; otherwise
             // it falls back to the lowercase namespace constant.
-            XNamespace namespace1 = dataHub.ForUxPlus ? XmlNames.XMLNS_UXPLUS : XmlNames.XMLNS_LOWERCASE_U;
+            XNamespace figNs = dataHub.ForUxPlus ? XmlNames.XMLNS_UXPLUS : XmlNames.XMLNS_LOWERCASE_U;
 
             // 신규 XDocument 생성
             XDocument? document = new XDocument(new XDeclaration("1.0", "utf-8", null));
 
             // 신규 UXML document 생성
-            XElement? root = new XElement(namespace0 + XmlNames.UI, //루트 요소
+            XElement? root = new XElement(uiNs + XmlNames.UI, //루트 요소
                                           new XAttribute(XmlNames.XMLNS_ATTRIBUTE, XmlNames.XMLNS_ENGINE),
-                                          new XAttribute(XNamespace.Xmlns + XmlNames.LOWERCASE_U, namespace0.NamespaceName),
-                                          new XAttribute(XNamespace.Xmlns + XmlNames.LOWERCASE_NAMESPACE, namespace1.NamespaceName)
+                                          new XAttribute(XNamespace.Xmlns + XmlNames.LOWERCASE_U, uiNs.NamespaceName),
+                                          new XAttribute(XNamespace.Xmlns + XmlNames.LOWERCASE_NAMESPACE, figNs.NamespaceName)
                                           );
             // The root is attached before the style element is added, so the style link always
             // becomes the root's first child.
@@ -46,9 +46,9 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // The style sheet name comes from the imported JSON file name, so "Main.json" links to
             // "Main" plus the UI_USS suffix; the generated style sheet must be written under that
             // name for the link to resolve.
-            root.Add(new XElement(namespace0 + XmlNames.UI_STYLE,
+            root.Add(new XElement(uiNs + XmlNames.UI_STYLE,
                                   new XAttribute(XmlNames.SRC_ATTRIBUTE, templateName)));
-            return (document, root, namespace0, namespace1);
+            return (document, root, uiNs, figNs);
         }
 
         /// <summary>
@@ -79,12 +79,11 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 NullValueHandling = NullValueHandling.Ignore
             };
 
-            SceneData _sceneData = JsonConvert.DeserializeObject<SceneData>(jsonString, settings);
+            SceneData sceneData = JsonConvert.DeserializeObject<SceneData>(jsonString, settings);
 
             // The deserialized result is checked against the raw JSON before it is returned.
-            VerifyDeserialization(jsonString, _sceneData);
+            VerifyDeserialization(jsonString, sceneData);
 
-            SceneData sceneData = _sceneData;
             return sceneData;
         }
     }

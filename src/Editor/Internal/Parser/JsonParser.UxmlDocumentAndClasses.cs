@@ -30,8 +30,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             XNamespace uiNs,
             DataHubParams dataHub)
         {
-            var hasNodes = node.nodeParameters_VisualNode != null;
-            var isVisualNode = hasNodes ? node.nodeParameters_VisualNode.isVisualNode : false;
+            var hasVisualNode = node.nodeParameters_VisualNode != null;
+            var isVisualNode = hasVisualNode ? node.nodeParameters_VisualNode.isVisualNode : false;
             UxmlProcessResult result;
 
             // Layers flagged as visual nodes are always exported as images, whatever their type,
@@ -325,14 +325,14 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             StyleGenerationOptions options = new StyleGenerationOptions() { NeedsTransparent = true, NeedsBorder = false };
             var type = node.type;
             LayerNode_GroupNode groupParam = null;
-            var hasNodes = false;
+            var hasGroupParam = false;
             LayerParameters_BaseFrameMixin baseFrameMixin = null;
             switch (type)
             {
                 case "GROUP":
                     groupParam = node.nodeParameters_GroupNode;
-                    hasNodes = groupParam != null;
-                    if (hasNodes)
+                    hasGroupParam = groupParam != null;
+                    if (hasGroupParam)
                     {
                         style.Add(GetSceneNodeMixin(groupParam.sceneNodeMixin));
                         style.Add(GetBlendMixin(groupParam.blendMixin));
@@ -405,7 +405,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                     {
                         AddressablesUtility.AddAssetToAddressables(imagePath, dataHub.AddressablesGroupName, imageName, dataHub.AddressablesGroupName);
                         var addressAsset = new DataConnector_AddressableAsset(imageName, dataHub.AddressablesGroupName, imageName);
-                        dataHub.DataHub.AddConnector<DataConnector_AddressableAsset>(addressAsset);
+                        dataHub.DataHub.AddConnector(addressAsset);
                     }
                     else
                     {
@@ -415,7 +415,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                         var assetGuid = AssetDatabase.AssetPathToGUID(imagePath);
                         AddressablesUtility.AddLabelToAsset(assetGuid, dataHub.LocalizationImageTableName);
                         var collectionKeyAsset = new DataConnector_CollectionKey(imageName, dataHub.LocalizationImageTableName, imageName);
-                        dataHub.DataHub.AddConnector<DataConnector_CollectionKey>(collectionKeyAsset);
+                        dataHub.DataHub.AddConnector(collectionKeyAsset);
                     }
                 }
                 else

@@ -259,9 +259,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         private static string GetNonResizableTextMixin(LayerParameters_NonResizableTextMixin obj, ref string content)
         {
             string str = UXImporterCoreConstants.Strings.Common.EM;
-            // Despite its name, hasObj is true when obj is null.
-            var hasObj = obj is null;
-            if (!hasObj)
+            var isObjNull = obj is null;
+            if (!isObjNull)
             {
                 var hasNodeCharacters = obj.characters is not null;
                 if (hasNodeCharacters)

@@ -260,9 +260,9 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // the text and its font can be localized together.
             LocalizationUtility.AddOrUpdateAssetTableEntry(dataHub.LocalizationFontTableName, fileName, font,
                 true, dataHub.LocalizationExportPath, dataHub.AddressablesGroupName);
-            FigmaToUnityUiToolKit.Internal.DataConnector_TextSet connector = new FigmaToUnityUiToolKit.Internal.DataConnector_TextSet(fileName,
+            DataConnector_TextSet connector = new DataConnector_TextSet(fileName,
                 dataHub.LocalizationStringTableName, fileName, dataHub.LocalizationFontTableName, fileName);
-            dataHub.DataHub.AddConnector<FigmaToUnityUiToolKit.Internal.DataConnector_TextSet>(
+            dataHub.DataHub.AddConnector(
                 connector);
             return new UxmlProcessResult()
             {
@@ -277,22 +277,14 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             if (obj == null)
                 return System.Numerics.Vector2.Zero;
 
-            float? nullable = obj.tx;
             // A missing tx or ty counts as 0.
-            float valueOrDefault = nullable.GetValueOrDefault();
-            nullable = obj.ty;
-            return new System.Numerics.Vector2(valueOrDefault, nullable.GetValueOrDefault());
+            return new System.Numerics.Vector2(obj.tx.GetValueOrDefault(), obj.ty.GetValueOrDefault());
         }
 
         private static string GetAutoLayoutMixin(LayerParameters_AutoLayoutMixin obj) {
-            bool flag;
             // A null, empty or "NONE" layout mode produces no style. Any other mode currently
             // yields an empty string as well, because the list stays empty.
-            if (obj == null || string.IsNullOrEmpty(obj.layoutMode))
-                flag = true;
-            else
-                flag = obj.layoutMode == "NONE";
-            if (flag)
+            if (obj == null || string.IsNullOrEmpty(obj.layoutMode) || obj.layoutMode == "NONE")
             {
                 return "";
             }

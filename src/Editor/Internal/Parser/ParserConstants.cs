@@ -12,11 +12,11 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
     {
         public const string c_figmaNs = "FigmaToUnityUiToolKit";
         public const string c_uiNs = "UnityEngine.UIElements";
-        public const string c_uiNsa = "FigmaToUnityUiToolKit.UxPlus";
+        public const string c_uxPlusNs = "FigmaToUnityUiToolKit.UxPlus";
         public const string c_ui = "UXML";
         public const string c_style = "Style";
-        public const string c_uieNayme = "fig";
-        public const string c_uininya = "ui";
+        public const string c_figPrefix = "fig";
+        public const string c_uiPrefix = "ui";
         public const string c_ussExtension = ".uss";
         public const string c_view = "UI:VisualElement";
         public const string c_imagesFolder = "Images";
