@@ -26,7 +26,6 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
         /// </summary>
         public static bool TryAddAddressableAssetGuid(UnityEngine.Object assetObject, out string guid, string groupName = null, string address = null, string label = null)
         {
-            bool success = false;
             guid = null;
             var settings = AddressableAssetSettingsDefaultObject.Settings;
 
@@ -99,13 +98,13 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
                 }
             }
 
-            AddressableAssetGroup group2;
+            AddressableAssetGroup targetGroup;
             // A null or empty group name means the settings' default group. A missing default
             // group is an error and is never created here.
             if (string.IsNullOrEmpty(groupName))
             {
-                group2 = settings.DefaultGroup;
-                if (group2 == null)
+                targetGroup = settings.DefaultGroup;
+                if (targetGroup == null)
                 {
                     Debug.LogError("[AddressablesUtility] Default group not found");
                     return false;
@@ -115,18 +114,18 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
             {
                 // A named group that does not exist is created on demand. It gets a bundled schema
                 // and a content update schema so it can be built like a normal group.
-                group2 = settings.FindGroup(groupName);
-                if (group2 == null)
+                targetGroup = settings.FindGroup(groupName);
+                if (targetGroup == null)
                 {
-                    group2 = settings.CreateGroup(groupName, false, false, true, null, Array.Empty<Type>());
-                    group2.AddSchema(ScriptableObject.CreateInstance<UnityEditor.AddressableAssets.Settings.GroupSchemas.BundledAssetGroupSchema>(), true);
-                    group2.AddSchema(ScriptableObject.CreateInstance<UnityEditor.AddressableAssets.Settings.GroupSchemas.ContentUpdateGroupSchema>(), true);
+                    targetGroup = settings.CreateGroup(groupName, false, false, true, null, Array.Empty<Type>());
+                    targetGroup.AddSchema(ScriptableObject.CreateInstance<UnityEditor.AddressableAssets.Settings.GroupSchemas.BundledAssetGroupSchema>(), true);
+                    targetGroup.AddSchema(ScriptableObject.CreateInstance<UnityEditor.AddressableAssets.Settings.GroupSchemas.ContentUpdateGroupSchema>(), true);
                 }
             }
 
             // This catches a null returned by CreateGroup. The default-group branch has already
             // returned on null.
-            if (group2 == null)
+            if (targetGroup == null)
             {
                 Debug.LogError($"[AddressablesUtility] Failed to create or find group: {(groupName ?? "DefaultGroup")}");
                 return false;
@@ -134,7 +133,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
 
             // The lookup above found no entry for this GUID, so this always creates a new entry
             // rather than moving an existing one.
-            entry = settings.CreateOrMoveEntry(guid, group2);
+            entry = settings.CreateOrMoveEntry(guid, targetGroup);
             if (entry == null)
             {
                 Debug.LogError($"[AddressablesUtility] Failed to create entry for asset: {assetPath}");
@@ -161,8 +160,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
             // The entry is marked dirty with an event so Addressables saves and refreshes the
             // change.
             settings.SetDirty(AddressableAssetSettings.ModificationEvent.EntryModified, entry, true, false);
-            success = true;
-            return success;
+            return true;
         }
 
         /// <summary>
@@ -588,9 +586,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
                 return false;
             }
 
-            bool result = TryAddAddressableAssetGuid(asset, out _, groupName, address, null);
-
-            return result;
+            return TryAddAddressableAssetGuid(asset, out _, groupName, address, null);
         }
         
         /// <summary>
@@ -612,9 +608,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Asset
                 return false;
             }
 
-            bool result = TryAddAddressableAssetGuid(asset, out _, groupName, address, label);
-
-            return result;
+            return TryAddAddressableAssetGuid(asset, out _, groupName, address, label);
         }
 
         /// <summary>
