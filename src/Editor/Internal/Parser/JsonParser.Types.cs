@@ -25,17 +25,17 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         {
             XNamespace uiNs = XmlNames.XMLNS_UI_UIELEMENT;
             // The second prefix points at the UxPlus schema only when ForUxPlus is set; otherwise
-            // it falls back to the lowercase namespace constant.
-            XNamespace figNs = dataHub.ForUxPlus ? XmlNames.XMLNS_UXPLUS : XmlNames.XMLNS_LOWERCASE_U;
+            // it falls back to the package's own namespace.
+            XNamespace figNs = dataHub.ForUxPlus ? XmlNames.XMLNS_UXPLUS : XmlNames.XMLNS_FIGMA;
 
             // 신규 XDocument 생성
             XDocument? document = new XDocument(new XDeclaration("1.0", "utf-8", null));
 
             // 신규 UXML document 생성
-            XElement? root = new XElement(uiNs + XmlNames.UI, //루트 요소
+            XElement? root = new XElement(uiNs + XmlNames.UXML, //루트 요소
                                           new XAttribute(XmlNames.XMLNS_ATTRIBUTE, XmlNames.XMLNS_ENGINE),
-                                          new XAttribute(XNamespace.Xmlns + XmlNames.LOWERCASE_U, uiNs.NamespaceName),
-                                          new XAttribute(XNamespace.Xmlns + XmlNames.LOWERCASE_NAMESPACE, figNs.NamespaceName)
+                                          new XAttribute(XNamespace.Xmlns + XmlNames.UI_PREFIX, uiNs.NamespaceName),
+                                          new XAttribute(XNamespace.Xmlns + XmlNames.FIG_PREFIX, figNs.NamespaceName)
                                           );
             // The root is attached before the style element is added, so the style link always
             // becomes the root's first child.

@@ -58,7 +58,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                         result = new UxmlProcessResult()
                         {
                             TagName = UXImporterCoreConstants.Strings.Unity.VisualElement,
-                            Style = string.Join(UXImporterCoreConstants.Separators.MetaString, list.Where(s => !string.IsNullOrEmpty(s)))
+                            Style = string.Join(UXImporterCoreConstants.Separators.Semicolon, list.Where(s => !string.IsNullOrEmpty(s)))
                         };
                         break;
 
@@ -91,7 +91,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // the part after is the element name. Only the Unity prefix maps to uiNs; any other
             // prefix maps to figNs. The split reads only parts[0] and parts[1], so any further
             // pieces are ignored.
-            if (tagName.Contains(UXImporterCoreConstants.Strings.Separator_K))
+            if (tagName.Contains(UXImporterCoreConstants.Strings.PrefixSeparator))
             {
                 var parts = tagName.Split('K');
                 componentName = parts[1];
@@ -138,8 +138,8 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             if (additionalClasses.Count > 0)
             {
                 var classAttr = element.Attribute(UXImporterCoreConstants.Attributes.Class);
-                var classes = string.Join(UXImporterCoreConstants.Attributes.AC, additionalClasses);
-                element.SetAttributeValue(UXImporterCoreConstants.Attributes.Class, classAttr == null ? classes : classAttr.Value + UXImporterCoreConstants.Attributes.AC + classes);
+                var classes = string.Join(UXImporterCoreConstants.Attributes.ClassSeparator, additionalClasses);
+                element.SetAttributeValue(UXImporterCoreConstants.Attributes.Class, classAttr == null ? classes : classAttr.Value + UXImporterCoreConstants.Attributes.ClassSeparator + classes);
             }
             
             // style is read without a null check, so every processor must return a non-null
@@ -193,7 +193,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         }
 
         /// <summary>
-        /// Scene and dimension/position styles are joined with Metas, with the scene part first. A
+        /// Scene and dimension/position styles are joined with Space, with the scene part first. A
         /// null obj yields an empty string.
         /// </summary>
         private static string GetOpaqueNodeMixin(LayerParameters_OpaqueNodeMixin obj)
@@ -211,13 +211,13 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 {
                     list.Add(GetDimensionAndPositionMixin(obj.dimensionAndPositionMixin));
                 }
-                str = string.Join(UXImporterCoreConstants.Separators.Metas, list.Where(s => !string.IsNullOrEmpty(s)));
+                str = string.Join(UXImporterCoreConstants.Separators.Space, list.Where(s => !string.IsNullOrEmpty(s)));
             }
             return str;
         }
 
         /// <summary>
-        /// Joins fill and stroke styles with MetaString. GetGeometryMixinLines and
+        /// Joins fill and stroke styles with Semicolon. GetGeometryMixinLines and
         /// GetGeometryMixinNewLine build the same list and differ only in the separator. A null obj
         /// yields an empty string.
         /// </summary>
@@ -236,7 +236,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 {
                     list.Add(GetMinimalStrokesMixin(obj.minimalStrokesMixin, options));
                 }
-                str = string.Join(UXImporterCoreConstants.Separators.MetaString, list.Where(s => !string.IsNullOrEmpty(s)));
+                str = string.Join(UXImporterCoreConstants.Separators.Semicolon, list.Where(s => !string.IsNullOrEmpty(s)));
             }
             return str;
         }
@@ -254,11 +254,11 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         /// <summary>
         /// Returns the font-size declaration and writes the layer's characters into content only
         /// when they are non-null; otherwise content keeps the caller's value. With no object or no
-        /// font size, the returned value is the EM constant.
+        /// font size, the returned value is the Empty constant.
         /// </summary>
         private static string GetNonResizableTextMixin(LayerParameters_NonResizableTextMixin obj, ref string content)
         {
-            string str = UXImporterCoreConstants.Strings.Common.EM;
+            string str = UXImporterCoreConstants.Strings.Common.Empty;
             var isObjNull = obj is null;
             if (!isObjNull)
             {
@@ -294,7 +294,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 {
                     list.Add(GetMinimalStrokesMixin(obj.minimalStrokesMixin, options));
                 }
-                str = string.Join(UXImporterCoreConstants.Separators.NewLineN, list.Where(s => !string.IsNullOrEmpty(s)));
+                str = string.Join(UXImporterCoreConstants.Separators.NewLine, list.Where(s => !string.IsNullOrEmpty(s)));
             }
             return str;
         }

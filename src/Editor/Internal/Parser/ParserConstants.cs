@@ -91,7 +91,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         public static class Strings
         {
             public const string FontSize = "font-size: ";
-            public const string Separator_K = "K";
+            public const string PrefixSeparator = "K";
             public const string UnityPrefix = "UI";
             public const string Unity_Not_Support_Selection = "Unsupported";
 
@@ -109,7 +109,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             public static class Common
             {
                 public const string DefaultNodeName = "Node_";
-                public const string EM = "";
+                public const string Empty = "";
                 public const string F3 = "F3";
                 public const string F6 = "F6";
             }
@@ -120,7 +120,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             public const string Name = "name";
             public const string Id = "id";
             public const string Class = "class";
-            public const string AC = " ";
+            public const string ClassSeparator = " ";
             public const string DataConnector = "data-connector";
             public const string Text = "text";
             public const string Style = "style";
@@ -128,10 +128,9 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
 
         public static class Separators
         {
-            public const string MetaString = ";";
-            public const string Metas = " ";
+            public const string Semicolon = ";";
+            public const string Space = " ";
             public const string NewLine = "\n";
-            public const string NewLineN = "\n";
         }
 
         public static class Characters

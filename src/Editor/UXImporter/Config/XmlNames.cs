@@ -8,12 +8,12 @@ namespace FigmaToUnityUiToolKit.Editor.UXImporter.Config
     {
         public const string XMLNS_UI_UIELEMENT = "UnityEngine.UIElements";
         public const string XMLNS_UXPLUS = "FigmaToUnityUiToolKit.UxPlus";
-        public const string XMLNS_LOWERCASE_U = "FigmaToUnityUiToolKit";
+        public const string XMLNS_FIGMA = "FigmaToUnityUiToolKit";
         public const string XMLNS_ATTRIBUTE = "xmlns";
         public const string XMLNS_ENGINE = "UnityEngine.UIElements";
-        public const string UI = "UXML";
-        public const string LOWERCASE_U = "ui";
-        public const string LOWERCASE_NAMESPACE = "fig";
+        public const string UXML = "UXML";
+        public const string UI_PREFIX = "ui";
+        public const string FIG_PREFIX = "fig";
         public const string UI_STYLE = "Style";
         public const string UI_USS = ".uss";
         public const string SRC_ATTRIBUTE = "src";
