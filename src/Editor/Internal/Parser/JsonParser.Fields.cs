@@ -28,7 +28,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         private const string Semicolon = ";";
         private const string PixelUnit = "px;";
         private const string SuffixForOpacity = ";";
-        private const string UssUrlPrefix = "');";
+        private const string UssUrlSuffix = "');";
         private const string NumberFormat_General = "G";
     }
 }

@@ -66,7 +66,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
         /// Every '7' character becomes '-'. A null path returns null.
         /// </summary>
         internal static string ReplacePathMarker(string path) => path?.Replace('7', '-');
-        private static string GetMinimalFillsMixin(LayerParameters_MinimalBlendMixin obj)
+        private static string GetMinimalBlendOpacity(LayerParameters_MinimalBlendMixin obj)
         {
             if (obj == null || !obj.opacity.HasValue) return "";
 

@@ -119,10 +119,10 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             var fileName = FigmaToUnityUiToolKitUtility.FigmaIdToFileName(id); // Use FigmaIdToFileName
 
             // Reconstruct Unity Asset Path
-            string relativeImagesPathFromUxml = FindRelativeImagesPath(dataHub.ImportJsonPath);
+            string imagesFolderPath = FindRelativeImagesPath(dataHub.ImportJsonPath);
             // The image path is rebuilt from the import JSON location; it must match where the
             // exported PNGs sit or the file check below fails.
-            string unityAssetPath = Path.Combine(relativeImagesPathFromUxml, fileName);
+            string unityAssetPath = Path.Combine(imagesFolderPath, fileName);
             // Ensure path separators are consistent for AssetDatabase.LoadAssetAtPath
             unityAssetPath = NormalizePathSeparators(unityAssetPath);
 
@@ -190,10 +190,10 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // --- Construct the UXML element and its style ---
 
             // Build the image path relative to the export path
-            string calculatedImageTagName = NormalizePathSeparators(Path.Combine(Path.GetRelativePath(dataHub.ExportPath, relativeImagesPathFromUxml), fileName));
+            string relativeImagePath = NormalizePathSeparators(Path.Combine(Path.GetRelativePath(dataHub.ExportPath, imagesFolderPath), fileName));
 
             // Add the background-image style property to the accumulated styles
-            accumulatedStyles.Add(StyleName.backgroundImage + calculatedImageTagName + UssUrlPrefix);
+            accumulatedStyles.Add(StyleName.backgroundImage + relativeImagePath + UssUrlSuffix);
 
             // Combine all accumulated styles into a single style string
             var combinedStyle = string.Join(Semicolon, accumulatedStyles.Where(s => !string.IsNullOrEmpty(s))); // Filter out empty strings
@@ -275,7 +275,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             return result;
         }
 
-        public static List<XElement> parseXml(XDocument uxmlDoc, List<XNamespace> targetNamespaces)
+        public static List<XElement> FindElementsInNamespaces(XDocument uxmlDoc, List<XNamespace> targetNamespaces)
         {
             try
             {

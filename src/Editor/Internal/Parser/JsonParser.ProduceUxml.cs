@@ -210,18 +210,18 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             string figId = node.id + ".png";
             string fileName = FigmaToUnityUiToolKitUtility.FigmaIdToFileName(figId);
             var relativeDir = JsonParser.FindRelativeImagesPath(dataHub.ImportJsonPath);
-            var absPath = JsonParser.NormalizePathSeparators(Path.Combine(relativeDir, fileName));
+            var imagePath = JsonParser.NormalizePathSeparators(Path.Combine(relativeDir, fileName));
             var fileRefName = Path.GetFileNameWithoutExtension(fileName);
-            if (File.Exists(absPath))
+            if (File.Exists(imagePath))
             {
-                var image = AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(absPath);
+                var image = AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(imagePath);
                 if (image != null)
                 {
                     // addressablesにグループ追加する
                     if (string.IsNullOrEmpty(dataHub.LocalizationImageTableName))
                     {
                         // アセットを Addressables グループに登録
-                        AddressablesUtility.AddAssetToAddressables(absPath, dataHub.AddressablesGroupName, fileRefName,dataHub.AddressablesGroupName);
+                        AddressablesUtility.AddAssetToAddressables(imagePath, dataHub.AddressablesGroupName, fileRefName,dataHub.AddressablesGroupName);
                         var dataConnectorAddressableAsset = new DataConnector_AddressableAsset(fileRefName,
                             dataHub.AddressablesGroupName,
                             fileRefName
@@ -238,7 +238,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                         );
                         // The label uses the table name so the asset can be found under the same
                         // name that holds its table entry.
-                        var guidImage = AssetDatabase.AssetPathToGUID(absPath);
+                        var guidImage = AssetDatabase.AssetPathToGUID(imagePath);
                         AddressablesUtility.AddLabelToAsset(guidImage, dataHub.LocalizationImageTableName);
                         var dataConnectorAssetKeyCollection = new DataConnector_CollectionKey(fileRefName,
                             dataHub.LocalizationImageTableName,
@@ -249,19 +249,19 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
                 }
                 else
                 {
-                    Debug.LogWarning($"[UIToolkit Gen] Image not found in Asset DB: {absPath}");
+                    Debug.LogWarning($"[UIToolkit Gen] Image not found in Asset DB: {imagePath}");
                 }
             }
             else
             {
-                Debug.LogWarning($"[UIToolkit Gen] Image not found in Asset DB: {absPath}");
+                Debug.LogWarning($"[UIToolkit Gen] Image not found in Asset DB: {imagePath}");
             }
 
-            // The background URL is written relative to ExportPath, whereas absPath above is
+            // The background URL is written relative to ExportPath, whereas imagePath above is
             // relative to the import JSON, so the stylesheet resolves the image from where the
             // markup is exported; it is emitted even when the asset was not found.
-            var imageFullPath = JsonParser.NormalizePathSeparators(Path.Combine(Path.GetRelativePath(dataHub.ExportPath, relativeDir), fileName));
-            stylePart.Add($"{Constants.STYLE_BACKGROUND_IMAGE}url(\"{imageFullPath}\");");
+            var relativeImagePath = JsonParser.NormalizePathSeparators(Path.Combine(Path.GetRelativePath(dataHub.ExportPath, relativeDir), fileName));
+            stylePart.Add($"{Constants.STYLE_BACKGROUND_IMAGE}url(\"{relativeImagePath}\");");
 
             var result = new UxmlProcessResult
             {

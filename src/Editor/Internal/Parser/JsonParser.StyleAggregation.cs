@@ -138,7 +138,7 @@ namespace FigmaToUnityUiToolKit.Editor.Internal.Parser
             // Set of all generated class names to avoid collisions
             var generatedClassNames = new HashSet<string>();
             // Extraer todos los bloques <FigElement>...</FigElement>
-            var allVisualElementBlocks = parseXml(doc, new List<XNamespace> { figElementsNs, uiNs });
+            var allVisualElementBlocks = FindElementsInNamespaces(doc, new List<XNamespace> { figElementsNs, uiNs });
             // Iterar sobre cada FigElement
             foreach (var element in allVisualElementBlocks)
             {
